@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using InsaneGame4.RenderTargets;
 using InsaneGame4.Input;
 using InsaneGame4.WorldObjects;
 using InsaneGame4.Tutorial;

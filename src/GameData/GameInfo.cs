@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InsaneGame4.Entities;
 using Microsoft.Xna.Framework;
 
 namespace InsaneGame4.GameData

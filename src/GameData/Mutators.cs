@@ -12,15 +12,15 @@ namespace InsaneGame4.GameData
         /// </summary>
         private Mutator[] mutators =
         {
-            new Mutator(MutatorType.OneShotKills),
-            new Mutator(MutatorType.BouncyBullets),
-            new Mutator(MutatorType.ReverseGravity),
+            new Mutator(MutatorType.OneShotKills, 0),
+            new Mutator(MutatorType.BouncyBullets, 0),
+            new Mutator(MutatorType.ReverseGravity, 0),
             new Mutator(MutatorType.InvisiblePlayers, -0.05),
             new Mutator(MutatorType.RandomFireRate, 0.05),
             new Mutator(MutatorType.HighVelocityGuns, -0.05),
-            new Mutator(MutatorType.KingOfTheHill),
-            new Mutator(MutatorType.VampireMode),
-            new Mutator(MutatorType.RocketMatch),
+            new Mutator(MutatorType.KingOfTheHill, 0),
+            new Mutator(MutatorType.VampireMode, 0),
+            new Mutator(MutatorType.RocketMatch, 0),
             new Mutator(MutatorType.InvisibleTerrain, -0.05)
         };
 

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using InsaneGame4.Menu;
 using InsaneGame4.Transition;
 using InsaneGame4.ContentManagement;
+using InsaneGame4.Input;
 
 namespace InsaneGame4.GameStates
 {

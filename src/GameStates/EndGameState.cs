@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework.Media;
 using InsaneGame4.Transition;
 using InsaneGame4.Menu;
 using InsaneGame4.Input;
-using InsaneGame4.ParticleSystem;
 using InsaneGame4.GameData;
 using InsaneGame4.ContentManagement;
 

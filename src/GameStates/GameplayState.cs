@@ -130,12 +130,12 @@ namespace InsaneGame4.GameStates
 					worldPos += (humanPos - worldPos) * 0.7f;
 
 				switch (Globals.get().TutorialManager.getCurrentTutorial().Type) {
-					case TutorialType.Ramming: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.SuperJump, worldPos); break;
+					case TutorialType.Ramming: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.TouchKill, worldPos); break;
 					case TutorialType.Drill: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.Drill, worldPos); break;
-					case TutorialType.DoubleFire: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.DoubleFire, worldPos); break;
-					case TutorialType.SlowTime: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.SpeedBoost, worldPos); break;
+					case TutorialType.DoubleFire: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.DoubleFireRate, worldPos); break;
+					case TutorialType.SlowTime: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.TimeSlow, worldPos); break;
 					case TutorialType.Shotgun: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.Shotgun, worldPos); break;
-					case TutorialType.Rockets: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.PlayerHomingRocket, worldPos); break;
+					case TutorialType.Rockets: Globals.get().WorldInfo.CurrentWorld.addPowerupContainer(PowerupType.Laser, worldPos); break;
 				}
 			}
 

@@ -295,7 +295,7 @@ namespace InsaneGame4.GameStates
             Globals.get().CurrentGameInfo.CurrentGameSettings.HasTerrain = false;
 
             SoundManager.playSound("sound_menu_select");
-            return new PlayerSelectState3(playerIndex, HumanPlayerControlScheme.QWERAndController);
+            return new PlayerSelectState3(playerIndex, 2);
         }
 
         public GameState menuGameOptions(int playerIndex)

@@ -64,7 +64,7 @@ namespace InsaneGame4.GameStates
             mainMenu.layout(new Vector2(575, 195));
             // Start with GO! selected.
             mainMenu.setCurrentOption(8);
-            pressAToCustomise = new MenuTextBox(new Vector2(930, 590 + 24), "#pic:A_button# Customise", Vector2.Zero, Color.Gray, "font");
+            pressAToCustomise = new MenuTextBox(new Vector2(930, 590 + 24), "#pic:A_button# Customise", Vector2.Zero, Color.Gray, "font", 0);
             pressAToCustomise.disable();
 
             particleTimer = new ParticleTimer(0.1, 0.3);

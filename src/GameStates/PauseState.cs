@@ -4,11 +4,8 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using InsaneGame4.Renderer;
-using InsaneGame4.Particles;
 using InsaneGame4.Input;
 using InsaneGame4.WorldObjects;
-using InsaneGame4.Factory;
 using InsaneGame4.ContentManagement;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -96,7 +93,7 @@ namespace InsaneGame4.GameStates
                     // Any ship's controller can drive the pause screen.
                     for (int i = 0; i < Globals.get().WorldInfo.CurrentWorld.Ships.Count; i++)
                     {
-                        XboxController controller = Globals.get().WorldInfo.CurrentWorld.Ships[i].Controller;
+                        XboxController controller = ((Ship)Globals.get().WorldInfo.CurrentWorld.Ships[i]).Controller;
                         // Start resumes the game, but the loop keeps going, so a B or X press on
                         // the same frame is still handled after destroy has run.
                         if (controller.Start.JustPressed)

@@ -381,7 +381,7 @@ namespace InsaneGame4.GameStates
                 Texture2D killedByTexture = MediaStore.getTexture2D("bullet");
 
                 // The Killed by column is left empty for players who were not killed this round.
-                if (Globals.get().CurrentRoundInfo.getPlayerData(index).KilledMethod != KillMethod.None)
+                if (Globals.get().CurrentRoundInfo.getPlayerData(index).KilledMethod != KillMethod.StillAlive)
                 {
                     showShipTexture = Globals.get().ShipInfo.getShipTexture(Globals.get().CurrentRoundInfo.getPlayerData(index).KilledBy);
                     shipColour = Globals.get().ShipInfo.getShipColour(Globals.get().CurrentRoundInfo.getPlayerData(index).KilledBy);

@@ -78,7 +78,7 @@ namespace InsaneGame4.GameStates
             this.removeAIHint.disable();
             this.cannotStartWarning = new MenuTextBox(this.mainBorderBox.Position + new Vector2(0, 200), "You need 2 or more players! Add AI with #pic:X_button#", Vector2.Zero, Color.White, "font", 0);
             this.cannotStartWarning.disable();
-            this.pressStartToBegin = new FlashingMenuTextBox(this.mainBorderBox.Position + new Vector2(180, 264), "Press START!", Vector2.Zero, Color.White, "font");
+            this.pressStartToBegin = new FlashingMenuTextBox(this.mainBorderBox.Position + new Vector2(180, 264), "Press START!", Vector2.Zero, Color.White, "font", 0);
             this.pressStartToBegin.disable();
 
             aiRemoveNotificationTimer = -1;

@@ -35,7 +35,7 @@ namespace InsaneGame4.GameStates
                 saved = true;
             }
 
-            generatingTerrain = new MenuTextBox(Globals.get().WorldInfo.WorldBoundaryVector * 0.5f, "Generating random terrain...", Vector2.Zero, Color.Gray, "bigfont");
+            generatingTerrain = new MenuTextBox(Globals.get().WorldInfo.WorldBoundaryVector * 0.5f, "Generating random terrain...", Vector2.Zero, Color.Gray, "bigfont", 0);
             generatingTerrain.disable();
         }
 
@@ -94,7 +94,7 @@ namespace InsaneGame4.GameStates
                         Globals.get().BooleanStates.DoNotSave = true;
                         shownError = true;
                         saved = true;
-                        error = new ConfirmBoxState(StorageManager.ErrorMessage(), false);
+                        error = new ConfirmBoxState(StorageManager.ErrorMessage(), false, false, false);
                        
                         return error;
                     }

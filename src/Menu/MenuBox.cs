@@ -107,7 +107,7 @@ namespace InsaneGame4.Menu
 
             // The border is placed by its centre, so half the size is added to the top-left
             // corner.
-            border = new MenuBorder(topLeft + v * 0.5f, v);
+            border = new MenuBorder(topLeft + v * 0.5f, v, 0);
         }
 
         public void destroy()

@@ -32,7 +32,7 @@ namespace InsaneGame4.Tutorial
         private int index;
         public int Index { get { return index; } }
 
-        public TutorialObject(string name, int index, TutorialType type, string text, string[] images)
+        public TutorialObject(string name, int index, TutorialType type, string text, params string[] images)
         {
             this.name = name;
             this.index = index;

@@ -2,7 +2,6 @@ namespace InsaneGame4.WorldObjects
 {
     using System;
     using InsaneGame4.ContentManagement;
-    using InsaneGame4.Screens;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Audio;
     using Microsoft.Xna.Framework.Content;

@@ -95,7 +95,7 @@ namespace InsaneGame4.WorldObjects
                 // that same frame.
                 if (life == 0.0)
                 {
-                    world.Terrain.makeHole(pos, 24.0f);
+                    world.Terrain.makeHole(pos, 24);
                     world.createParticles(8, pos, Vector2.Zero, 200.0f, Color.Gray, 0.5);
                     if (createsSound)
                     {
@@ -112,7 +112,7 @@ namespace InsaneGame4.WorldObjects
                 }
                 else
                 {
-                    world.Terrain.makeHole(pos, 8.0f);
+                    world.Terrain.makeHole(pos, 8);
                     destroy();
                 }
             }

@@ -2,7 +2,6 @@ namespace InsaneGame4.WorldObjects
 {
     using System;
     using System.Collections.Generic;
-    using InsaneGame4.Screens;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

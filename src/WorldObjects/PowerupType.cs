@@ -11,6 +11,12 @@ namespace InsaneGame4.WorldObjects
         DoubleFireRate = 2,
         Shotgun = 3,
         TimeSlow = 4,
-        Laser = 5       
+        Laser = 5,
+        // Named only by the AI's preference tables; no container ever holds them.
+        Invalid = 10,
+        BlackHole = 11,
+        Invisibility = 12,
+        MachineGun = 13,
+        Mines = 14
     }
 }

@@ -155,9 +155,9 @@ namespace InsaneGame4.WorldObjects
         {
 
             float moveConstant = 100000;
-            if (currentPowerup == PowerupType.InvertControls)
+            if (currentPowerup == PowerupType.TouchKill)
             {
-                // InvertControls gets 1.4 times the thrust so the rammer can catch other ships.
+                // TouchKill gets 1.4 times the thrust so the rammer can catch other ships.
                 moveConstant *= 1.4f;
             }
             this.force += direction * moveConstant;
@@ -297,9 +297,9 @@ namespace InsaneGame4.WorldObjects
             {
                 Ship otherPlayerShip = (Ship)otherObject;
 
-                if (this.currentPowerup == PowerupType.InvertControls)
+                if (this.currentPowerup == PowerupType.TouchKill)
                 {
-                    if (otherPlayerShip.CurrentPowerup == PowerupType.InvertControls)
+                    if (otherPlayerShip.CurrentPowerup == PowerupType.TouchKill)
                     {
                         // Two rammers colliding destroy each other and credit each other with the
                         // kill.
@@ -325,7 +325,7 @@ namespace InsaneGame4.WorldObjects
                         otherPlayerShip.roundData.KilledMethod = KillMethod.Rammed;
                     }
                 }
-                else if (otherPlayerShip.CurrentPowerup == PowerupType.InvertControls)
+                else if (otherPlayerShip.CurrentPowerup == PowerupType.TouchKill)
                 {
                     if (Globals.get().CurrentRoundInfo.CurrentMutators.isActive(MutatorType.VampireMode))
                     {
@@ -414,7 +414,7 @@ namespace InsaneGame4.WorldObjects
                 powerup.IsAlive = false;
 
                 SoundManager.playSound("powerup", powerup.Position);
-                double textScale = 2;
+                float textScale = 2;
 
 
                 this.world.createParticles(50, powerup.Position, Vector2.Zero, 1000, powerup.Colour, 0.25);
@@ -510,9 +510,9 @@ namespace InsaneGame4.WorldObjects
                 
                 double actualReload = Globals.get().CurrentRoundInfo.ReloadRate;
 
-                // The stick must be pushed past half its range to fire. InvertControls, the
+                // The stick must be pushed past half its range to fire. TouchKill, the
                 // ramming powerup, can never shoot.
-                if (controller.RightStick.Length() > 0.5 && currentPowerup != PowerupType.InvertControls && reloadTimer <= 0)
+                if (controller.RightStick.Length() > 0.5 && currentPowerup != PowerupType.TouchKill && reloadTimer <= 0)
                 {
                     //shoot!
 
