@@ -1,0 +1,41 @@
+using InsaneGame4.GameData;
+using Xunit;
+
+namespace InsaneGame4.Tests
+{
+    public class MutatorTests
+    {
+        /// <summary>
+        /// Rolls a round's game modes from a custom slot where every mode is Low except the two
+        /// given.
+        /// </summary>
+        static Mutators roll(MutatorType always, MutatorType never, bool hasTerrain)
+        {
+            GameSettings settings = new GameSettings();
+            settings.setCustomGameModeSlot(1);
+            settings.setCustomGameModeEnabled(1, always, true);
+            settings.setCustomGameModeEnabled(1, never, false);
+            settings.HasTerrain = hasTerrain;
+            Globals.get().CurrentGameInfo.setGameSettings(settings);
+            return new Mutators();
+        }
+
+        [Fact]
+        public void AModeSetToAlwaysIsActiveAndOneSetToNeverIsNot()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                Mutators mutators = roll(MutatorType.KingOfTheHill, MutatorType.VampireMode, true);
+                Assert.True(mutators.isActive(MutatorType.KingOfTheHill));
+                Assert.False(mutators.isActive(MutatorType.VampireMode));
+            }
+        }
+
+        [Fact]
+        public void InvisibleTerrainIsDroppedWhenTerrainIsOff()
+        {
+            Assert.True(roll(MutatorType.InvisibleTerrain, MutatorType.VampireMode, true).isActive(MutatorType.InvisibleTerrain));
+            Assert.False(roll(MutatorType.InvisibleTerrain, MutatorType.VampireMode, false).isActive(MutatorType.InvisibleTerrain));
+        }
+    }
+}
