@@ -10,6 +10,7 @@ namespace InsaneGame4
         {
             using (Game1 game = new Game1())
             {
+                Input.VirtualPad.attachIfNoPad(game);
                 game.Run();
             }
         }
