@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using InsaneGame4.GameStates;
@@ -14,20 +15,41 @@ namespace InsaneGame4.Tests
     /// Starts the real Game1 as Program does (the virtual pad attached, then Run) on a thread of
     /// its own, and lets a test act on that thread between frames. Every start gets a fresh Globals.
     /// </summary>
-    public sealed class GameDriver : GameComponent, IDisposable
+    public sealed class GameDriver : IDisposable
     {
+        /// <summary>
+        /// Runs at the start of each frame's update, before the game reads its pads.
+        /// </summary>
+        private class FrameHook : GameComponent
+        {
+            private GameDriver driver;
+
+            public FrameHook(Game game, GameDriver driver)
+                : base(game)
+            {
+                this.driver = driver;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                driver.onFrame();
+            }
+        }
+
         public Game1 Game1 { get; private set; }
         public VirtualPad Pad { get; private set; }
 
         private Thread thread;
         private volatile Func<bool> step;
-        private int stepFrames;
         private readonly ManualResetEventSlim stepDone = new ManualResetEventSlim();
         private Exception failure;
         private bool running = true;
+        private int stepFrames;
+        private double stepSeconds;
+        private readonly Stopwatch stepTime = new Stopwatch();
+        private readonly Stopwatch sinceDraw = Stopwatch.StartNew();
 
         private GameDriver(Game1 game)
-            : base(game)
         {
             Game1 = game;
         }
@@ -44,7 +66,7 @@ namespace InsaneGame4.Tests
                 try
                 {
                     driver.Pad = VirtualPad.attachIfNoPad(game);
-                    game.Components.Add(driver);
+                    game.Components.Add(new FrameHook(game, driver));
                     ready.Set();
                     game.Run();
                 }
@@ -67,17 +89,21 @@ namespace InsaneGame4.Tests
             return driver;
         }
 
-        /// <summary>
-        /// Runs at the start of each frame's update, before the game reads its pads.
-        /// </summary>
-        public override void Update(GameTime gameTime)
+        private void onFrame()
         {
+            // Software OpenGL takes a few tenths of a second to draw a frame, so a frame is drawn
+            // only once a second: the game's state does not depend on drawing.
+            if (sinceDraw.Elapsed.TotalSeconds < 1)
+                Game1.SuppressDraw();
+            else
+                sinceDraw.Restart();
+
             if (step == null)
                 return;
             bool finished;
             try
             {
-                finished = step() || --stepFrames <= 0;
+                finished = step() || --stepFrames == 0 || stepTime.Elapsed.TotalSeconds >= stepSeconds;
             }
             catch (Exception e)
             {
@@ -92,31 +118,39 @@ namespace InsaneGame4.Tests
         }
 
         /// <summary>
-        /// Runs condition on the game thread once a frame until it holds or maxFrames have run;
-        /// returns whether it held.
+        /// Runs condition on the game thread once a frame until it holds or the seconds have
+        /// passed; returns whether it held.
         /// </summary>
-        public bool until(Func<bool> condition, int maxFrames = 1500)
+        public bool until(Func<bool> condition, double seconds = 60)
         {
             bool held = false;
-            post(() => held = condition(), maxFrames);
+            post(() => held = condition(), -1, seconds);
             return held;
         }
 
         public T call<T>(Func<T> f)
         {
             T result = default(T);
-            post(() => { result = f(); return true; }, 1);
+            post(() => { result = f(); return true; }, 1, 60);
             return result;
         }
 
         public void call(Action a)
         {
-            post(() => { a(); return true; }, 1);
+            post(() => { a(); return true; }, 1, 60);
         }
 
         public void frames(int n)
         {
-            post(() => false, n);
+            post(() => false, n, 60);
+        }
+
+        /// <summary>
+        /// Lets the game run for the given seconds.
+        /// </summary>
+        public void wait(double seconds)
+        {
+            post(() => false, -1, seconds);
         }
 
         /// <summary>
@@ -126,7 +160,6 @@ namespace InsaneGame4.Tests
         {
             call(() => Pad.setButton(button, true));
             call(() => Pad.setButton(button, false));
-            frames(1);
         }
 
         public GameState Top
@@ -144,14 +177,16 @@ namespace InsaneGame4.Tests
             return (Stack<GameState>)typeof(Game1).GetField("gameStates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game1);
         }
 
-        private void post(Func<bool> f, int maxFrames)
+        private void post(Func<bool> f, int maxFrames, double seconds)
         {
             if (failure != null || !running)
                 throw new InvalidOperationException("the game has stopped", failure);
             stepDone.Reset();
             stepFrames = maxFrames;
+            stepSeconds = seconds;
+            stepTime.Restart();
             step = f;
-            if (!stepDone.Wait(TimeSpan.FromMinutes(5)))
+            if (!stepDone.Wait(TimeSpan.FromSeconds(seconds + 60)))
                 throw new TimeoutException("the game stopped running frames");
             if (failure != null)
                 throw new InvalidOperationException("the game failed", failure);
@@ -165,7 +200,7 @@ namespace InsaneGame4.Tests
             return thread.Join(milliseconds) && failure == null;
         }
 
-        public new void Dispose()
+        public void Dispose()
         {
             if (running)
                 Game1.Exit();
