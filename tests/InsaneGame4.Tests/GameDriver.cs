@@ -1,19 +1,25 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using InsaneGame4.GameStates;
 using InsaneGame4.Input;
+using InsaneGame4.Transition;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace InsaneGame4.Tests
 {
     /// <summary>
-    /// Starts the real Game1 as Program does (the virtual pad attached, then Run) on a thread of
-    /// its own, and lets a test act on that thread between frames. Every start gets a fresh Globals.
+    /// Runs the real Game1 as Program does (the virtual pad attached, then Run) on a thread of its
+    /// own, and lets a test act on that thread between frames. MonoGame runs one game per process,
+    /// so the tests share it: each start brings it back to how it starts, with a fresh Globals, the
+    /// title splash, trial mode and no saved settings.
     /// </summary>
     public sealed class GameDriver : IDisposable
     {
@@ -39,7 +45,6 @@ namespace InsaneGame4.Tests
         public Game1 Game1 { get; private set; }
         public VirtualPad Pad { get; private set; }
 
-        private Thread thread;
         private volatile Func<bool> step;
         private readonly ManualResetEventSlim stepDone = new ManualResetEventSlim();
         private Exception failure;
@@ -49,6 +54,8 @@ namespace InsaneGame4.Tests
         private readonly Stopwatch stepTime = new Stopwatch();
         private readonly Stopwatch sinceDraw = Stopwatch.StartNew();
 
+        private static GameDriver shared;
+
         private GameDriver(Game1 game)
         {
             Game1 = game;
@@ -56,37 +63,68 @@ namespace InsaneGame4.Tests
 
         public static GameDriver start()
         {
-            typeof(Globals).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            GameDriver driver = null;
-            ManualResetEventSlim ready = new ManualResetEventSlim();
-            Thread thread = new Thread(() =>
+            if (shared == null)
             {
-                Game1 game = new Game1();
-                driver = new GameDriver(game);
-                try
+                ManualResetEventSlim ready = new ManualResetEventSlim();
+                Thread thread = new Thread(() =>
                 {
-                    driver.Pad = VirtualPad.attachIfNoPad(game);
-                    game.Components.Add(new FrameHook(game, driver));
-                    ready.Set();
-                    game.Run();
-                }
-                catch (Exception e)
+                    Game1 game = new Game1();
+                    shared = new GameDriver(game);
+                    try
+                    {
+                        shared.Pad = VirtualPad.attachIfNoPad(game);
+                        game.Components.Add(new FrameHook(game, shared));
+                        ready.Set();
+                        game.Run();
+                    }
+                    catch (Exception e)
+                    {
+                        shared.failure = e;
+                    }
+                    finally
+                    {
+                        shared.running = false;
+                        shared.stepDone.Set();
+                        ready.Set();
+                    }
+                });
+                thread.IsBackground = true;
+                thread.Start();
+                ready.Wait();
+                Assert.NotNull(shared.Pad);
+            }
+            string save = Path.Combine(Environment.GetEnvironmentVariable("INSANEGAME_STORAGE_ROOT"), "InsaneGame", "savegame.sav");
+            if (File.Exists(save))
+                File.Delete(save);
+            shared.restart();
+            return shared;
+        }
+
+        /// <summary>
+        /// Brings the game back to its first frame, as a new start would: a fresh Globals and an
+        /// empty screen stack, so the next update opens the main menu and its title splash. Saved
+        /// settings stay, and are read again after the splash.
+        /// </summary>
+        public void restart()
+        {
+            call(() =>
+            {
+                foreach (Buttons button in new Buttons[] { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Start, Buttons.Back, Buttons.LeftShoulder, Buttons.RightShoulder, Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight })
                 {
-                    driver.failure = e;
+                    Pad.setButton(button, false);
                 }
-                finally
-                {
-                    driver.running = false;
-                    driver.stepDone.Set();
-                    game.Dispose();
-                    ready.Set();
-                }
+                Pad.setLeftStick(Vector2.Zero);
+                Pad.setRightStick(Vector2.Zero);
+                Pad.setTriggers(0, 0);
+                Guide.IsTrialMode = true;
+
+                typeof(Globals).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                Globals.get().Sprites = privateField<SpriteBatch>(Game1, "spriteBatch");
+                Globals.get().GraphicsDevice = Game1.GraphicsDevice;
+                Globals.get().GraphicsDeviceManager = privateField<GraphicsDeviceManager>(Game1, "graphics");
+                states().Clear();
+                typeof(Game1).GetField("firstUpdate", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Game1, true);
             });
-            thread.Start();
-            ready.Wait();
-            driver.thread = thread;
-            Assert.NotNull(driver.Pad);
-            return driver;
         }
 
         private void onFrame()
@@ -162,6 +200,51 @@ namespace InsaneGame4.Tests
             call(() => Pad.setButton(button, false));
         }
 
+        /// <summary>
+        /// Waits until a state of the given kind is on top and taking input.
+        /// </summary>
+        public T waitFor<T>() where T : GameState
+        {
+            Assert.True(until(() => states().Count > 0 && states().Peek() is T && states().Peek().CurrentTransitionState == TransitionState.Active),
+                "waiting for " + typeof(T).Name + ", top is " + call(() => states().Count > 0 ? states().Peek().Name() : "nothing"));
+            return (T)Top;
+        }
+
+        /// <summary>
+        /// Dismisses the title splash with Start and waits for the main menu.
+        /// </summary>
+        public MainMenuState toMainMenu()
+        {
+            waitFor<TitleSplashState>();
+            press(Buttons.Start);
+            return waitFor<MainMenuState>();
+        }
+
+        /// <summary>
+        /// Moves a menu down by the given rows (blank rows are skipped) and presses A.
+        /// </summary>
+        public void choose(int rowsDown)
+        {
+            for (int i = 0; i < rowsDown; i++)
+            {
+                press(Buttons.DPadDown);
+            }
+            press(Buttons.A);
+        }
+
+        /// <summary>
+        /// A private field of a game object, read on the game thread.
+        /// </summary>
+        public T field<T>(object owner, string name)
+        {
+            return call(() => privateField<T>(owner, name));
+        }
+
+        private static T privateField<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         public GameState Top
         {
             get { return call(() => states().Count > 0 ? states().Peek() : null); }
@@ -174,7 +257,7 @@ namespace InsaneGame4.Tests
 
         private Stack<GameState> states()
         {
-            return (Stack<GameState>)typeof(Game1).GetField("gameStates", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game1);
+            return privateField<Stack<GameState>>(Game1, "gameStates");
         }
 
         private void post(Func<bool> f, int maxFrames, double seconds)
@@ -193,18 +276,10 @@ namespace InsaneGame4.Tests
         }
 
         /// <summary>
-        /// True once the game's own loop has ended (the state stack emptied or Exit was called).
+        /// The game keeps running for the next test; a failure in it fails this one.
         /// </summary>
-        public bool hasExited(int milliseconds)
-        {
-            return thread.Join(milliseconds) && failure == null;
-        }
-
         public void Dispose()
         {
-            if (running)
-                Game1.Exit();
-            thread.Join(TimeSpan.FromMinutes(1));
             if (failure != null)
                 throw new InvalidOperationException("the game failed", failure);
         }

@@ -1,0 +1,141 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using InsaneGame4.GameStates;
+using InsaneGame4.Menu;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace InsaneGame4.Tests
+{
+    /// <summary>
+    /// The menus, driven through the virtual pad as a player would.
+    /// </summary>
+    public class MenuTests
+    {
+        /// <summary>
+        /// The value a menu row shows: the chosen one of its values.
+        /// </summary>
+        static string shownValue(GameDriver game, GameState state, string menuField, int row)
+        {
+            MenuOptionWithValues option = (MenuOptionWithValues)game.field<MenuBox>(state, menuField).getOption(row);
+            return game.call(() => option.getValues()[option.getCurrentValueIndex()]);
+        }
+
+        /// <summary>
+        /// Holds a key long enough for a slowly drawn frame to see it, then lets the game run on.
+        /// </summary>
+        static void holdKey(string display, string key, int thenWaitMilliseconds)
+        {
+            run("xdotool", "keydown " + key, display);
+            Thread.Sleep(1000);
+            run("xdotool", "keyup " + key, display);
+            Thread.Sleep(thenWaitMilliseconds);
+        }
+
+        static Process run(string program, string arguments, string display)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(program, arguments) { WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true };
+            info.Environment["DISPLAY"] = display;
+            return Process.Start(info);
+        }
+
+        [Fact]
+        public void TheProgramStartsAtTheSplashAndExitOnTheMainMenuQuits()
+        {
+            // The program itself, as the README starts it, on a display of its own: with no pad
+            // here it attaches the virtual pad, which the keyboard drives.
+            Process screen = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1280x720x24") { RedirectStandardOutput = true });
+            string display = ":" + screen.StandardOutput.ReadLine();
+            Process program = run("dotnet", "InsaneGame4.dll", display);
+            try
+            {
+                run("xdotool", "search --sync --onlyvisible --pid " + program.Id, display).WaitForExit();
+                // Frames are slow on software OpenGL, so each screen's opening takes seconds here.
+                Thread.Sleep(8000);
+                Assert.False(program.HasExited);
+                // Start leaves the splash; in trial mode the cursor is on Learn to play, and Exit
+                // is two rows down.
+                holdKey(display, "Return", 15000);
+                holdKey(display, "k", 2000);
+                holdKey(display, "k", 2000);
+                holdKey(display, "space", 0);
+                Assert.True(program.WaitForExit(60000));
+                Assert.Equal(0, program.ExitCode);
+            }
+            finally
+            {
+                if (!program.HasExited)
+                    program.Kill();
+                screen.Kill();
+            }
+        }
+
+        [Fact]
+        public void GameOptionsChangeTheMusicVolumeAndBCloses()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.toMainMenu();
+                game.choose(1);
+                GameOptionsState options = game.waitFor<GameOptionsState>();
+                string before = shownValue(game, options, "menu", 0);
+                game.press(Buttons.DPadLeft);
+                game.press(Buttons.DPadLeft);
+                Assert.NotEqual(before, shownValue(game, options, "menu", 0));
+                Assert.Equal(8, game.call(() => Globals.get().GeneralGameSettings.getRawMusicVolume()));
+
+                game.press(Buttons.B);
+                game.waitFor<MainMenuState>();
+            }
+        }
+
+        [Fact]
+        public void MatchOptionsChangeTheScoreLimitAndGoOpensTheLobby()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.call(() => Guide.IsTrialMode = false);
+                try
+                {
+                    game.toMainMenu();
+                    game.press(Buttons.DPadUp);
+                    game.press(Buttons.A);
+                    OptionsState options = game.waitFor<OptionsState>();
+                    int limit = game.call(() => Globals.get().GeneralGameSettings.getKillLimit());
+                    string before = shownValue(game, options, "mainMenu", 0);
+                    // The cursor starts on GO!, the last row; down wraps to First to score.
+                    game.press(Buttons.DPadDown);
+                    game.press(Buttons.DPadRight);
+                    Assert.NotEqual(before, shownValue(game, options, "mainMenu", 0));
+                    Assert.NotEqual(limit, game.call(() => Globals.get().GeneralGameSettings.getKillLimit()));
+
+                    game.press(Buttons.Start);
+                    game.waitFor<PlayerSelectState3>();
+                }
+                finally
+                {
+                    game.call(() => Guide.IsTrialMode = true);
+                }
+            }
+        }
+
+        [Fact]
+        public void TrialModeLocksDeathmatchAndYCannotPurchase()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.toMainMenu();
+                game.press(Buttons.DPadUp);
+                game.press(Buttons.A);
+                game.wait(0.5);
+                Assert.IsType<MainMenuState>(game.Top);
+
+                game.press(Buttons.Y);
+                ConfirmBoxState box = game.waitFor<ConfirmBoxState>();
+                Assert.Contains("cannot\nbe used to purchase", game.field<string>(box, "questionText"));
+            }
+        }
+    }
+}
