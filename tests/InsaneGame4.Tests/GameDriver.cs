@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using InsaneGame4.GameData;
 using InsaneGame4.GameStates;
 using InsaneGame4.Input;
 using InsaneGame4.Transition;
@@ -218,6 +219,26 @@ namespace InsaneGame4.Tests
             waitFor<TitleSplashState>();
             press(Buttons.Start);
             return waitFor<MainMenuState>();
+        }
+
+        /// <summary>
+        /// Starts a deathmatch of the pad's player against an AI ship from the main menu, with the
+        /// trial flag set off and the match options as the given call leaves them, and waits for
+        /// the round's screen.
+        /// </summary>
+        public GameplayState startMatch(Action<GameSettings> options)
+        {
+            call(() => Guide.IsTrialMode = false);
+            toMainMenu();
+            press(Buttons.DPadUp);
+            press(Buttons.A);
+            waitFor<OptionsState>();
+            call(() => options(Globals.get().GeneralGameSettings));
+            press(Buttons.Start);
+            waitFor<PlayerSelectState3>();
+            press(Buttons.A);
+            press(Buttons.A);
+            return waitFor<GameplayState>();
         }
 
         /// <summary>

@@ -122,6 +122,39 @@ namespace InsaneGame4.Tests
         }
 
         [Fact]
+        public void TheLobbyJoinsPicksAColourReadiesAddsAndRemovesAIAndLeaves()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.toMainMenu();
+                game.press(Buttons.A);
+                PlayerSelectState3 lobby = game.waitFor<PlayerSelectState3>();
+                int[] choices = game.field<int[]>(lobby, "playerChoices");
+                bool[] ready = game.field<bool[]>(lobby, "playerReady");
+                // The pad that opened the lobby has joined; the AI slots are 4 to 6.
+                Assert.NotEqual(-1, choices[0]);
+
+                int colour = choices[0];
+                game.press(Buttons.DPadRight);
+                Assert.NotEqual(colour, game.call(() => choices[0]));
+
+                game.press(Buttons.X);
+                Assert.NotEqual(-1, game.call(() => choices[4]));
+                game.press(Buttons.Y);
+                Assert.Equal(-1, game.call(() => choices[4]));
+
+                game.press(Buttons.A);
+                Assert.True(game.call(() => ready[0]));
+                game.press(Buttons.B);
+                Assert.False(game.call(() => ready[0]));
+
+                game.press(Buttons.B);
+                Assert.Equal(-1, game.call(() => choices[0]));
+                game.waitFor<MainMenuState>();
+            }
+        }
+
+        [Fact]
         public void TrialModeLocksDeathmatchAndYCannotPurchase()
         {
             using (GameDriver game = GameDriver.start())
