@@ -56,6 +56,16 @@ namespace InsaneGame4.Tests
         private readonly Stopwatch sinceDraw = Stopwatch.StartNew();
 
         private static GameDriver shared;
+        private static volatile bool suspended;
+
+        /// <summary>
+        /// Holds the shared game still between frames, so it takes no processor time while a test
+        /// runs the program in a process of its own.
+        /// </summary>
+        public static void suspend(bool hold)
+        {
+            suspended = hold;
+        }
 
         private GameDriver(Game1 game)
         {
@@ -130,6 +140,9 @@ namespace InsaneGame4.Tests
 
         private void onFrame()
         {
+            while (suspended)
+                Thread.Sleep(50);
+
             // Software OpenGL takes a few tenths of a second to draw a frame, so a frame is drawn
             // only once a second: the game's state does not depend on drawing.
             if (sinceDraw.Elapsed.TotalSeconds < 1)

@@ -46,6 +46,7 @@ namespace InsaneGame4.Tests
         {
             // The program itself, as the README starts it, on a display of its own: with no pad
             // here it attaches the virtual pad, which the keyboard drives.
+            GameDriver.suspend(true);
             Process screen = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -screen 0 1280x720x24") { RedirectStandardOutput = true });
             string display = ":" + screen.StandardOutput.ReadLine();
             Process program = run("dotnet", "InsaneGame4.dll", display);
@@ -57,9 +58,9 @@ namespace InsaneGame4.Tests
                 Assert.False(program.HasExited);
                 // Start leaves the splash; in trial mode the cursor is on Learn to play, and Exit
                 // is two rows down.
-                holdKey(display, "Return", 15000);
-                holdKey(display, "k", 2000);
-                holdKey(display, "k", 2000);
+                holdKey(display, "Return", 20000);
+                holdKey(display, "k", 4000);
+                holdKey(display, "k", 4000);
                 holdKey(display, "space", 0);
                 Assert.True(program.WaitForExit(60000));
                 Assert.Equal(0, program.ExitCode);
@@ -69,6 +70,7 @@ namespace InsaneGame4.Tests
                 if (!program.HasExited)
                     program.Kill();
                 screen.Kill();
+                GameDriver.suspend(false);
             }
         }
 
