@@ -376,5 +376,90 @@ namespace InsaneGame4.Tests
             }
         }
 
+        /// <summary>
+        /// Players for the rule tests, with the given scores and rounds last won.
+        /// </summary>
+        static GameInfo players(int[] scores, int[] latestRoundsWon, int roundsPlayed)
+        {
+            GameInfo info = Globals.get().CurrentGameInfo;
+            info.removeAllPlayers();
+            for (int i = 0; i < scores.Length; i++)
+            {
+                info.PlayerData.Add(new GamePlayerData(i, i == 0 ? 0 : -1));
+                info.PlayerData[i].Score = scores[i];
+                info.PlayerData[i].LatestRoundWon = latestRoundsWon[i];
+            }
+            info.NumRoundsPlayed = roundsPlayed;
+            Globals.get().CurrentRoundInfo = new RoundInfo();
+            return info;
+        }
+
+        [Fact]
+        public void TheRoundWinnerScoresOnceAndTheTableRanksByScoreThenByTheLatestWin()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                GameInfo info = null;
+                PlayerScoreWidget table = game.call(() =>
+                {
+                    info = players(new int[] { 1, 1, 0 }, new int[] { 1, 2, 0 }, 3);
+                    Round.RoundWinner = 2;
+                    return new PlayerScoreWidget(false);
+                });
+                Assert.Equal(1, info.PlayerData[2].Score);
+                Assert.Equal(3, info.PlayerData[2].LatestRoundWon);
+                // Index 0 is the lowest rank: all three on one point, the latest winner leads.
+                Assert.Equal(new int[] { 1, 2, 0 }, game.field<int[]>(table, "rankByPlayerIndex"));
+                Assert.Equal(new int[] { 0, 1, 2 }, game.field<int[]>(table, "newRankByPlayerIndex"));
+
+                // A drawn round and the pause screen's table award nothing.
+                game.call(() =>
+                {
+                    Round.RoundWinner = -1;
+                    new PlayerScoreWidget(false);
+                    new PlayerScoreWidget(true);
+                });
+                Assert.Equal(new int[] { 1, 1, 1 }, info.PlayerData.ConvertAll(player => player.Score).ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Whether the match ends when player 0, on one point after two rounds, wins the next
+        /// round; the limits are table indexes (0 none, 2 two, 3 three).
+        /// </summary>
+        static bool endsAfterPlayerZeroWins(GameDriver game, byte killLimitIndex, byte roundLimitIndex)
+        {
+            return game.call(() =>
+            {
+                GameSettings settings = new GameSettings();
+                settings.setKillLimit(killLimitIndex);
+                settings.setRoundLimit(roundLimitIndex);
+                Globals.get().CurrentGameInfo.setGameSettings(settings);
+                players(new int[] { 1, 0 }, new int[] { 1, 0 }, 2);
+                Round.RoundWinner = 0;
+                EndGameState end = new EndGameState();
+                end.destroy();
+                return field<bool>(end, "endOfGame");
+            });
+        }
+
+        [Fact]
+        public void TheMatchEndsAtTheScoreLimitOrTheRoundLimitAndTheSummaryCrownsTheTopScorer()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                Assert.True(endsAfterPlayerZeroWins(game, 2, 0));
+                Assert.True(endsAfterPlayerZeroWins(game, 3, 2));
+                Assert.False(endsAfterPlayerZeroWins(game, 3, 3));
+                Assert.False(endsAfterPlayerZeroWins(game, 0, 0));
+
+                int[] order = game.call(() =>
+                {
+                    players(new int[] { 2, 3, 1 }, new int[] { 2, 4, 1 }, 6);
+                    return field<int[]>(new EndGameSummaryState(), "playerScoreOrder");
+                });
+                Assert.Equal(new int[] { 2, 0, 1 }, order);
+            }
+        }
     }
 }
