@@ -44,9 +44,6 @@ namespace InsaneGame4.GameStates
                     // after the previous one. Three images land at 490, 640 and 790.
                     imageBorders.Add(new MenuImageBox(new Vector2(640 + 150 * i - 75 * (tutorialObject.Images.Count - 1), 200), MediaStore.getTexture2D(tutorialObject.Images[i]), Color.Gray, 0.1 * i));
                 }
-                // Showing a tutorial switches terrain off in the current game settings.
-                Globals.get().CurrentGameInfo.CurrentGameSettings.HasTerrain = false;
-
                 continuePlaying = new MenuTextBox(new Vector2(640, 600), "#pic:A_button# Continue...", Vector2.Zero, Color.Gray, "font", 2.0);
 
                 Globals.get().BooleanStates.PlayedTrialTutorial = true;
