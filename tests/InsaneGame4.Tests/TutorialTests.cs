@@ -4,6 +4,7 @@ using System.Linq;
 using InsaneGame4.GameData;
 using InsaneGame4.GameStates;
 using InsaneGame4.Menu;
+using InsaneGame4.Transition;
 using InsaneGame4.Tutorial;
 using InsaneGame4.WorldObjects;
 using Microsoft.Xna.Framework.Input;
@@ -30,9 +31,9 @@ namespace InsaneGame4.Tests
                 game.press(Buttons.A);
 
                 // The tip ignores A for its first 2 s; an AI ship filled the second place.
-                game.waitFor<TutorialState>();
+                TutorialState tip = game.waitFor<TutorialState>();
                 game.press(Buttons.A);
-                Assert.IsType<TutorialState>(game.Top);
+                Assert.Equal(TransitionState.Active, game.call(() => tip.CurrentTransitionState));
                 Assert.Equal(new[] { false, true }, game.call(() => Globals.get().CurrentGameInfo.PlayerData.Select(p => p.ControllerIndex == -1).ToArray()));
 
                 List<int> played = new List<int>();
