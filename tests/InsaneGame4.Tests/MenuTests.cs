@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using InsaneGame4.GameData;
 using InsaneGame4.GameStates;
 using InsaneGame4.Menu;
 using Microsoft.Xna.Framework.GamerServices;
@@ -44,6 +47,14 @@ namespace InsaneGame4.Tests
         [Fact]
         public void TheProgramStartsAtTheSplashAndExitOnTheMainMenuQuits()
         {
+            // The main menu reads saved settings as soon as the splash has gone, and says so.
+            string save = Path.Combine(Environment.GetEnvironmentVariable("INSANEGAME_STORAGE_ROOT"), "InsaneGame", "savegame.sav");
+            Directory.CreateDirectory(Path.GetDirectoryName(save));
+            using (BinaryWriter writer = new BinaryWriter(File.Create(save)))
+            {
+                new GameSettings().save(writer);
+            }
+
             // The program itself, as the README starts it, on a display of its own: with no pad
             // here it attaches the virtual pad, which the keyboard drives.
             GameDriver.suspend(true);
@@ -58,7 +69,20 @@ namespace InsaneGame4.Tests
                 Assert.False(program.HasExited);
                 // Start leaves the splash; in trial mode the cursor is on Learn to play, and Exit
                 // is two rows down.
-                holdKey(display, "Return", 20000);
+                run("xdotool", "keydown Return", display).WaitForExit();
+                Task<bool> loaded = Task.Run(() =>
+                {
+                    string line;
+                    while ((line = program.StandardOutput.ReadLine()) != null)
+                    {
+                        if (line == "Loaded")
+                            return true;
+                    }
+                    return false;
+                });
+                Assert.True(loaded.Wait(120000) && loaded.Result);
+                run("xdotool", "keyup Return", display).WaitForExit();
+                Thread.Sleep(8000);
                 holdKey(display, "k", 4000);
                 holdKey(display, "k", 4000);
                 holdKey(display, "space", 0);
