@@ -192,11 +192,6 @@ namespace InsaneGame4.Tests
             post(() => { a(); return true; }, 1, 60);
         }
 
-        public void frames(int n)
-        {
-            post(() => false, n, 60);
-        }
-
         /// <summary>
         /// Lets the game run for the given seconds.
         /// </summary>
