@@ -108,6 +108,8 @@ namespace InsaneGame4
             // Fraction along the segment of the point nearest the circle centre; a zero-length
             // segment divides by zero here.
             float projection = Vector2.Dot(f, d) / Vector2.Dot(d, d);
+            // The half-chord is measured from the foot of the perpendicular on the whole line.
+            float lineProjection = projection;
 
             // Clamping keeps the nearest point on the segment rather than on the infinite line.
             if (projection < 0)
@@ -129,15 +131,15 @@ namespace InsaneGame4
             if (distanceLength <= circleRadius)
             {
                 //it intersects
-                double theta = Math.Acos(distanceLength / circleRadius); //theta will tell us how far through the line it intersects
+                double theta = Math.Acos((circlePos - (lineStart + lineProjection * d)).Length() / circleRadius); //theta will tell us how far through the line it intersects
 
                 // Half-chord length: with radius 10 and centre distance 6 this is 8, so the entry
                 // point sits 8 units back toward lineStart.
-                double extraLength = Math.Sin(theta) * circleRadius; //how far back from intersectionLocation the intersection occurs
+                double extraLength = Math.Sin(theta) * circleRadius; //how far back from the foot of the perpendicular the intersection occurs
 
                 // This is not re-clamped, so the returned point can lie before lineStart when the
                 // start is already inside the circle.
-                double finalProjection = projection - extraLength / d.Length(); 
+                double finalProjection = lineProjection - extraLength / d.Length(); 
 
                 Vector2 intersection = lineStart + d * (float)finalProjection;
 

@@ -36,12 +36,12 @@ namespace InsaneGame4.ContentManagement
                 return;
             }
 
-            // Pan maps x 0 to 1440 onto -1 to 1, e.g. x = 360 gives -0.5; values outside that
-            // range make a pan beyond what SoundEffect.Play accepts.
+            // Pan maps x 0 to 1440 onto -1 to 1, e.g. x = 360 gives -0.5; positions outside that
+            // range pan fully to one side.
             float effectPan = position.X - 720;
             effectPan /= 720;
 
-            effect.Play(volume, 0, effectPan);
+            effect.Play(volume, 0, MathHelper.Clamp(effectPan, -1, 1));
         }
     }
 }

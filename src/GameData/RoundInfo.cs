@@ -78,7 +78,9 @@ namespace InsaneGame4.GameData
                 playerData.Add(new RoundPlayerData());
 
             currentMutators = new Mutators();
-            // Every new round rolls its own random mutators.
+            // Every new round rolls its own random mutators, once: the roll made on construction
+            // is cleared first.
+            currentMutators.resetAll();
             currentMutators.generateRandomMutators();
             baseReloadRate = 0.4f;
             reloadRateMultiplier = 1;

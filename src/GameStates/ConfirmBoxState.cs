@@ -104,9 +104,7 @@ namespace InsaneGame4.GameStates
             switch (CurrentTransitionState)
             {
                 case TransitionState.Active:
-                    // A and B are checked separately, with break only after B. If one pad presses
-                    // A and a later pad presses B on the same frame, the result ends up as 0. An A
-                    // press does not stop the loop either.
+                    // The first pad to answer, A before B, gives the result and stops the loop.
                     for (int i = 0; i < Globals.get().Controllers.Length; i++)
                     {
                         XboxController controller = Globals.get().Controllers[i];
@@ -115,6 +113,7 @@ namespace InsaneGame4.GameStates
                             result = 1;
                             controllerUsed = i;
                             destroy();
+                            break;
                         }
                         if (controller.B.JustPressed)
                         {

@@ -267,7 +267,7 @@ namespace InsaneGame4.GameStates
             }
 
             // After the splash the screen is already visible, so the fade from black is skipped.
-            if (transitionTimer.State == TransitionState.Active && !fromSplash)
+            if (transitionTimer.State == TransitionState.TransitionOn && !fromSplash)
             {
                 spriteBatch.Draw(MediaStore.getTexture2D("lineblank"), new Rectangle(0, 0, 1280, 720), null, Color.Black * (float)(1-transitionTimer.NormalisedTransitionTimer), 0, Vector2.Zero, SpriteEffects.None, 1);
             }

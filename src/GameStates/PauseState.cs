@@ -94,10 +94,13 @@ namespace InsaneGame4.GameStates
                     for (int i = 0; i < Globals.get().WorldInfo.CurrentWorld.Ships.Count; i++)
                     {
                         XboxController controller = ((Ship)Globals.get().WorldInfo.CurrentWorld.Ships[i]).Controller;
-                        // Start resumes the game, but the loop keeps going, so a B or X press on
-                        // the same frame is still handled after destroy has run.
+                        // Start resumes the game and ends the loop, so a B or X press on the
+                        // same frame is not handled after destroy has run.
                         if (controller.Start.JustPressed)
+                        {
                             destroy();
+                            break;
+                        }
                         if (controller.B.JustPressed)
                         {
                             askedForEndConfirmation = true;

@@ -365,11 +365,11 @@ namespace InsaneGame4.GameStates
                             {
                                 this.addAIHint.destroy();
                                 this.removeAIHint.reset(0.4);
-
-                                // -2 marks the remove hint as shown, so removeAI can start the
-                                // swap back once no AI remains.
-                                aiRemoveNotificationTimer = -2;
                             }
+
+                            // -2 marks the remove hint as shown, so removeAI can start the
+                            // swap back once no AI remains.
+                            aiRemoveNotificationTimer = -2;
                         }
                         else
                         {
@@ -377,11 +377,11 @@ namespace InsaneGame4.GameStates
                             {
                                 this.removeAIHint.destroy();
                                 this.addAIHint.reset(0.4);
-
-                                // Back to the idle state, which lets addAI start the countdown
-                                // again.
-                                aiRemoveNotificationTimer = -1;
                             }
+
+                            // Back to the idle state, which lets addAI start the countdown
+                            // again.
+                            aiRemoveNotificationTimer = -1;
                         }
                     }
                 }

@@ -561,6 +561,9 @@ namespace InsaneGame4.GameStates
                                         {
                                             playerChoices[i] = Util.getRandomInt(4);
                                         }
+                                        // A slide left over from before leaving would
+                                        // draw a neighbour that the new colour does not have.
+                                        playerTransitions[i] = 0;
                                     }
                                 }
                             }

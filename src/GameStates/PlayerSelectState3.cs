@@ -418,6 +418,9 @@ namespace InsaneGame4.GameStates
                         // with AISetSelection straight after this call.
                         playerChoices[playerId] = 0;
                     }
+                    // A slide left over from before leaving would draw a neighbour that
+                    // the new ship does not have.
+                    playerTransitions[playerId] = 0;
                 }
             }
             else
@@ -773,14 +776,12 @@ namespace InsaneGame4.GameStates
                             // already ready
                             else
                             {
-                                // With A and START both pressed in one frame, startGame runs
-                                // twice. The second call sees beingDestroyed already set but still
-                                // adds PlayerData again.
+                                // A and START pressed in one frame start the game once.
                                 if (con.A.JustPressed)
                                 {
                                     startGame();
                                 }
-                                if (con.Start.JustPressed)
+                                else if (con.Start.JustPressed)
                                 {
                                     startGame();
                                 }

@@ -88,7 +88,7 @@ namespace InsaneGame4.GameStates
                
             continuePlaying.draw(spriteBatch);
             
-            if (transitionTimer.State == TransitionState.Active)
+            if (transitionTimer.State == TransitionState.TransitionOn)
             {
                 // Fades in from black: the overlay is fully opaque at the start of the transition
                 // and clear at its end.

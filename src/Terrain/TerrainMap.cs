@@ -411,19 +411,19 @@ namespace InsaneGame4.Terrain
             int x = (int)Math.Floor(hitPos.X);
             int y = (int)Math.Floor(hitPos.Y);
 
-            // The start is clamped to the map and the end is measured from that clamped start.
-            // Near the left or top edge, the cleared square shifts instead of shrinking.
+            // The square centred on the hit is clipped to the map; the mask is read from its
+            // unclipped corner, so near an edge only part of the hole is cleared.
             int sx = Math.Max(x - radius, 0);
             int sy = Math.Max(y - radius, 0);
-            int ex = Math.Min(sx + (radius * 2), width);
-            int ey = Math.Min(sy + (radius * 2), height);
+            int ex = Math.Min(x + radius, width);
+            int ey = Math.Min(y + radius, height);
 
             for (int ix = sx; ix < ex; ix++)
             {
                 for (int iy = sy; iy < ey; iy++)
                 {
                     int i = iy * width + ix;
-                    int holei = ((iy - sy) * (radius * 2)) + (ix - sx);
+                    int holei = ((iy - (y - radius)) * (radius * 2)) + (ix - (x - radius));
 
                     // Only fully opaque mask pixels clear terrain, and only pixels that hold 1 are
                     // changed.
@@ -448,7 +448,7 @@ namespace InsaneGame4.Terrain
             // Alpha blending lays the hole's opaque pixels over the previous collision image.
             Globals.get().Sprites.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
             Globals.get().Sprites.Draw(oldCollisionRT, new Vector2(0, 0), Color.White);
-            Globals.get().Sprites.Draw(hole, new Vector2(sx, sy), Color.White);
+            Globals.get().Sprites.Draw(hole, new Vector2(x - radius, y - radius), Color.White);
             Globals.get().Sprites.End();
 
 
@@ -500,9 +500,8 @@ namespace InsaneGame4.Terrain
             int y = (int)(vector2.Y + 0.5f);
             int i = y * width + x;
 
-            // Only the flat index is range-checked. An x beyond the row width wraps onto the next
-            // row instead of being rejected.
-            if (i >= 0 && i < collisionCache.Length)
+            // An x outside the row is rejected rather than wrapping onto the next row.
+            if (x >= 0 && x < width && i >= 0 && i < collisionCache.Length)
             {
                 return collisionCache[i];
             }

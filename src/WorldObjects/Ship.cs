@@ -897,6 +897,7 @@ namespace InsaneGame4.WorldObjects
         public void setFullHealth()
         {
             this.health = 3;
+            this.calculatePixelRadius();
         }
         
     }

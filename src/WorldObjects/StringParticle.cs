@@ -29,7 +29,7 @@ namespace InsaneGame4.WorldObjects
 
             // The black copy is offset by 2 pixels to act as a drop shadow behind the coloured
             // text.
-            spriteBatch.DrawString(font, text, pos + new Vector2(2, 2), Color.Black * (float)(this.colour.A) * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
+            spriteBatch.DrawString(font, text, pos + new Vector2(2, 2), Color.Black * (this.colour.A / 255f) * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
             spriteBatch.DrawString(font, text, pos, colour * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
         }
 
@@ -45,9 +45,9 @@ namespace InsaneGame4.WorldObjects
         {
             get
             {
-                // The mass scales by the cube of the remaining life fraction, life/maxLife. At
-                // half life the factor is 0.125.
-                float moddedmass = this.mass * (float)Math.Pow(1-(this.maxLife - this.life) / this.maxLife,3);
+                // The mass scales by the cube of the remaining life fraction, (maxLife -
+                // life)/maxLife. At half life the factor is 0.125.
+                float moddedmass = this.mass * (float)Math.Pow((this.maxLife - this.life) / this.maxLife,3);
 
                 return moddedmass;
             }

@@ -96,7 +96,7 @@ namespace InsaneGame4.WorldObjects
             }
 
             //Update Other Entities
-            foreach (List<Body> bodyList in new List<Body>[] { particles, powerups })
+            foreach (List<Body> bodyList in new List<Body>[] { particles, stringParticles, powerups })
             {
                 for (int i = 0; i < bodyList.Count; i++)
                 {
@@ -399,7 +399,7 @@ namespace InsaneGame4.WorldObjects
                 spriteBatch.Draw(targetTexture, missileTarget.Position + new Vector2(2, 2), null, Color.Black * 0.75f, 0,
                     Util.textureCentre(targetTexture), 1 + (float)(missileTargetInfoTimer - (int)(missileTargetInfoTimer)), SpriteEffects.None, 0);
 
-                spriteBatch.Draw(targetTexture, missileTarget.Position + new Vector2(2, 2), null, Color.White, 0,
+                spriteBatch.Draw(targetTexture, missileTarget.Position, null, Color.White, 0,
                     Util.textureCentre(targetTexture), 1 + (float)(missileTargetInfoTimer - (int)(missileTargetInfoTimer)), SpriteEffects.None, 0);
 
                 Texture2D targetLine = ContentManagement.MediaStore.getTexture2D("missiletargetline");
@@ -787,7 +787,7 @@ namespace InsaneGame4.WorldObjects
             // The error term starts at about minus half the major-axis span, so the minor axis
             // steps at the midpoint. For example, from (0,0) to (10,3): deltaX 10, deltaY 3, error
             // starts at -5 and first reaches 0 or more after two steps.
-            int error = -((deltaX) + 1) / 2;
+            int error = -(System.Math.Abs(deltaX) + 1) / 2;
 
             int currentY = y0;
             int yStep;

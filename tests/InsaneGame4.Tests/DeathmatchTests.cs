@@ -128,7 +128,12 @@ namespace InsaneGame4.Tests
                         settings.setCustomPowerupEnabled(0, type, false);
                 });
                 untilGo(game);
-                Assert.True(game.until(() => Arena.Powerups.Count > 0, 120), "no crate flew in");
+                // The AI's shots must not end the round before the first crate comes.
+                Assert.True(game.until(() =>
+                {
+                    ship(0).setFullHealth();
+                    return Arena.Powerups.Count > 0;
+                }, 120), "no crate flew in");
                 PowerupContainer crate = game.call(() => (PowerupContainer)Arena.Powerups[0]);
                 Assert.Equal(PowerupType.Shotgun, crate.Type);
                 Assert.True(game.until(() =>
@@ -459,6 +464,26 @@ namespace InsaneGame4.Tests
                     return field<int[]>(new EndGameSummaryState(), "playerScoreOrder");
                 });
                 Assert.Equal(new int[] { 2, 0, 1 }, order);
+            }
+        }
+
+        [Fact]
+        public void AShotThatEndsInsideAShipMeetsItsEdge()
+        {
+            // The ship's centre is 2 off the shot's line and 3 beyond its end: the shot enters
+            // where the line crosses the circle, sqrt(5 * 5 - 2 * 2) before the centre.
+            Vector2? hit = Util.lineCircleIntersection(new Vector2(0, 0), new Vector2(10, 0), new Vector2(13, 2), 5);
+            Assert.Equal(13 - Math.Sqrt(21), hit.Value.X, 3);
+            Assert.Equal(0, hit.Value.Y, 3);
+        }
+
+        [Fact]
+        public void ASoundFromBeyondTheScreenEdgePlays()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.call(() => SoundManager.playSound("explosion", new Vector2(-100, 360)));
+                game.call(() => SoundManager.playSound("explosion", new Vector2(1500, 360)));
             }
         }
     }

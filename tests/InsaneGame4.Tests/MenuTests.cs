@@ -1,12 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using InsaneGame4.GameData;
 using InsaneGame4.GameStates;
 using InsaneGame4.Menu;
+using InsaneGame4.WorldObjects;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -177,6 +182,68 @@ namespace InsaneGame4.Tests
                 game.press(Buttons.B);
                 Assert.Equal(-1, game.call(() => choices[0]));
                 game.waitFor<MainMenuState>();
+            }
+        }
+
+        [Fact]
+        public void APlayerWhoLeavesAndRejoinsMidSlideIsDrawnAndAWithStartStartsOnce()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                SecondPad second = game.call(() => new SecondPad());
+                try
+                {
+                    game.toMainMenu();
+                    game.press(Buttons.A);
+                    PlayerSelectState3 lobby = game.waitFor<PlayerSelectState3>();
+                    int[] choices = game.field<int[]>(lobby, "playerChoices");
+                    // The second pad joins, so the lobby stays open while the first one leaves.
+                    game.call(() => second.setA(true));
+                    game.call(() => second.setA(false));
+                    Assert.Equal(new[] { 0, 1 }, game.call(() => choices.Take(2).ToArray()));
+
+                    // Right, leave and join again within the 0.2 s slide, back on ship 0.
+                    game.press(Buttons.DPadRight);
+                    game.press(Buttons.B);
+                    game.press(Buttons.A);
+                    Assert.Equal(0, game.call(() => choices[0]));
+                    game.call(() =>
+                    {
+                        SpriteBatch sprites = Globals.get().Sprites;
+                        sprites.Begin();
+                        lobby.draw(sprites);
+                        sprites.End();
+                    });
+
+                    game.call(() => second.setA(true));
+                    game.call(() => second.setA(false));
+                    game.press(Buttons.A);
+                    game.call(() => { game.Pad.setButton(Buttons.A, true); game.Pad.setButton(Buttons.Start, true); });
+                    game.call(() => { game.Pad.setButton(Buttons.A, false); game.Pad.setButton(Buttons.Start, false); });
+                    game.waitFor<TutorialState>();
+                    Assert.Equal(new[] { 0, 1 }, game.call(() => Globals.get().CurrentGameInfo.PlayerData.Select(p => p.ShipIndex).OrderBy(s => s).ToArray()));
+                }
+                finally
+                {
+                    game.call(() => second.unplug());
+                }
+            }
+        }
+
+        [Fact]
+        public void TheMenusBlackHolesPullTextLeftFromAMatch()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                game.toMainMenu();
+                Body text = game.call(() =>
+                {
+                    World world = Globals.get().WorldInfo.CurrentWorld;
+                    world.createTextParticle(new Vector2(640, 200), Vector2.Zero, Color.White, 5, "Hit!");
+                    return DeathmatchPlay.field<List<Body>>(world, "stringParticles").Last();
+                });
+                game.wait(0.5);
+                Assert.True(game.call(() => Vector2.Distance(text.Position, new Vector2(640, 200))) > 20);
             }
         }
 

@@ -32,6 +32,29 @@ namespace InsaneGame4.Tests
         }
 
         [Fact]
+        public void ARoundRollsEachGameModeOnceAtItsChance()
+        {
+            using (GameDriver game = GameDriver.start())
+            {
+                // Every mode Low: one shot kills comes up in a tenth of the rounds.
+                int rounds = game.call(() =>
+                {
+                    GameSettings settings = new GameSettings();
+                    settings.setCustomGameModeSlot(1);
+                    Globals.get().CurrentGameInfo.setGameSettings(settings);
+                    int count = 0;
+                    for (int i = 0; i < 2000; i++)
+                    {
+                        if (new RoundInfo().CurrentMutators.isActive(MutatorType.OneShotKills))
+                            count++;
+                    }
+                    return count;
+                });
+                Assert.InRange(rounds, 130, 270);
+            }
+        }
+
+        [Fact]
         public void InvisibleTerrainIsDroppedWhenTerrainIsOff()
         {
             Assert.True(roll(MutatorType.InvisibleTerrain, MutatorType.VampireMode, true).isActive(MutatorType.InvisibleTerrain));
