@@ -96,8 +96,11 @@ namespace InsaneGame4.Tests
                 Assert.True(game.call(() => terrainPixel(land).A) > 0, "the land is not drawn");
 
                 game.call(() => game.Pad.setRightStick(new Vector2(1, 0)));
+                // Neither ship may die and end the round before the hole is dug.
                 bool dug = game.until(() =>
                 {
+                    ship(0).setFullHealth();
+                    ship(1).setFullHealth();
                     ship(0).Position = new Vector2(land.X - 70, land.Y);
                     ship(0).Velocity = Vector2.Zero;
                     return Arena.Terrain.getValue(land.X, land.Y) == 0;
