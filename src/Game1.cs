@@ -731,8 +731,8 @@ namespace InsaneGame4
             
             // The composed screen is drawn scaled about its centre, so a screen scale other than 1
             // zooms evenly around the middle of the view.
-            spriteBatch.Draw(screenView, InsaneGame4.Util.textureCentre(screenView), null, Color.White, 0, 
-                InsaneGame4.Util.textureCentre(screenView), Globals.get().GeneralGameSettings.getScreenScale(), SpriteEffects.None, 0);
+            spriteBatch.Draw(screenView, Util.textureCentre(screenView), null, Color.White, 0, 
+                Util.textureCentre(screenView), Globals.get().GeneralGameSettings.getScreenScale(), SpriteEffects.None, 0);
             spriteBatch.End();
 
             if (!Globals.get().BooleanStates.GamePaused)

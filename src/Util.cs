@@ -56,7 +56,7 @@ namespace InsaneGame4
         {
             // Casting back to byte is lossless because Next never returns maxExclusive, so the top
             // value is 254 when 255 is passed.
-            return (byte)r.Next((int)maxExclusive);
+            return (byte)r.Next(maxExclusive);
         }
 
         public static Vector2 getRandomVector(float x, float y)
@@ -141,9 +141,7 @@ namespace InsaneGame4
                 // start is already inside the circle.
                 double finalProjection = lineProjection - extraLength / d.Length(); 
 
-                Vector2 intersection = lineStart + d * (float)finalProjection;
-
-                return intersection;
+                return lineStart + d * (float)finalProjection;
             }
             else
             {

@@ -144,14 +144,14 @@ namespace InsaneGame4.GameData
                 {
                     // The loop counter is cast to the enum type so the same bounds-checked index
                     // helper is used everywhere. PowerupType is handled as sbyte throughout.
-                    customPowerupsEnabled[getCustomPowerupsEnabledIndex(a, (PowerupType)((sbyte)b))] = true;
+                    customPowerupsEnabled[getCustomPowerupsEnabledIndex(a, (PowerupType)b)] = true;
                 }
 
                 for (int c = 0; c < numGameModes; ++c)
                 {
                     // Every custom slot starts with every mode at Low, which matches the preset
                     // default.
-                    customGameModeFrequencies[getCustomGameModeIndex(a, (MutatorType)((byte)c))] = GameModeFrequency.Low;
+                    customGameModeFrequencies[getCustomGameModeIndex(a, (MutatorType)c)] = GameModeFrequency.Low;
                 }
             }
         }

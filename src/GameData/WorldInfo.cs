@@ -74,7 +74,7 @@ namespace InsaneGame4.GameData
             currentWorld = nextWorld;
             // Swapping worlds clears the simulation render targets on the next frame so the old
             // world leaves no trace.
-            Globals.@get().BooleanStates.ClearSimulationRendertargetsNextFrame = true;
+            Globals.get().BooleanStates.ClearSimulationRendertargetsNextFrame = true;
         }
 
         /*

@@ -254,7 +254,7 @@ namespace InsaneGame4.GameStates
                         // Text is centred over the winning group: numEqualScore players to the
                         // left of the current one.
                         Vector2 victoryTextPosition = new Vector2(768 - playerScoreOrder.Length * 128 + (numEqualScore - 1) * 128, 144);
-                        spriteBatch.DrawString(victoryFont, result, victoryTextPosition, c, (float)Math.Sin(timer * MathHelper.TwoPi * 1.5) * (float)MathHelper.PiOver4 * 0.8f, victoryFont.MeasureString(result) * 0.5f, 1.0f + (float)Math.Sin(timer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
+                        spriteBatch.DrawString(victoryFont, result, victoryTextPosition, c, (float)Math.Sin(timer * MathHelper.TwoPi * 1.5) * MathHelper.PiOver4 * 0.8f, victoryFont.MeasureString(result) * 0.5f, 1.0f + (float)Math.Sin(timer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
 
                         // Each new group steps down 36, and the step after the winners adds 72
                         // more to clear the banner.
@@ -328,7 +328,7 @@ namespace InsaneGame4.GameStates
                 }
 
                 Vector2 victoryTextPosition = new Vector2(768 - playerScoreOrder.Length * 128 + (numEqualScore - 1) * 128, 144);
-                spriteBatch.DrawString(victoryFont, victory, victoryTextPosition, c, (float)Math.Sin(timer * MathHelper.TwoPi * 1.5) * (float)MathHelper.PiOver4 * 0.8f, victoryFont.MeasureString(victory) * 0.5f, 1.0f + (float)Math.Sin(timer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
+                spriteBatch.DrawString(victoryFont, victory, victoryTextPosition, c, (float)Math.Sin(timer * MathHelper.TwoPi * 1.5) * MathHelper.PiOver4 * 0.8f, victoryFont.MeasureString(victory) * 0.5f, 1.0f + (float)Math.Sin(timer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
             }
 
             // Fades to black when leaving, covering the world swap.

@@ -88,8 +88,8 @@ namespace InsaneGame4.GameStates
                 case TransitionState.Active:
                     // Every connected controller may drive the menu; the first one that produces a
                     // selection wins for this frame.
-                    for(int i=0; i<Globals.@get().Controllers.Length; i++) {
-                        XboxController controller = Globals.@get().Controllers[i];
+                    for(int i=0; i<Globals.get().Controllers.Length; i++) {
+                        XboxController controller = Globals.get().Controllers[i];
                         GameState selection = menu.control(controller);
                         if (selection != null)
                         {
@@ -121,10 +121,10 @@ namespace InsaneGame4.GameStates
                 {
                     // Each burst puts ten particles at a random point in the full screen area, in
                     // a random colour.
-                    Globals.@get().WorldInfo.CurrentWorld.createParticles(10, Globals.@get().WorldInfo.getRandomVectorWithinWorld(), Vector2.Zero, 300.0f, InsaneGame4.Util.getRandomColour(), 3.0d);
+                    Globals.get().WorldInfo.CurrentWorld.createParticles(10, Globals.get().WorldInfo.getRandomVectorWithinWorld(), Vector2.Zero, 300.0f, Util.getRandomColour(), 3.0d);
                 }
 
-                Globals.@get().WorldInfo.CurrentWorld.updateParticlesOnly(seconds);
+                Globals.get().WorldInfo.CurrentWorld.updateParticlesOnly(seconds);
             }
 
             return null;
@@ -163,9 +163,9 @@ namespace InsaneGame4.GameStates
         /// </summary>
         public override IncrementChange increment()
         {
-            Globals.@get().GeneralGameSettings.incrementMusicVolume();
+            Globals.get().GeneralGameSettings.incrementMusicVolume();
             MusicManager.updateVolume();
-            SoundManager.playSound("sound_menu_change", Globals.@get().GeneralGameSettings.getMusicVolume());
+            SoundManager.playSound("sound_menu_change", Globals.get().GeneralGameSettings.getMusicVolume());
             // NoIncrement is returned because the value is kept in the settings, not in the menu
             // option.
             return IncrementChange.NoIncrement;
@@ -173,22 +173,22 @@ namespace InsaneGame4.GameStates
 
         public override IncrementChange decrement()
         {
-            Globals.@get().GeneralGameSettings.decrementMusicVolume();
+            Globals.get().GeneralGameSettings.decrementMusicVolume();
             MusicManager.updateVolume();
-            SoundManager.playSound("sound_menu_change", Globals.@get().GeneralGameSettings.getMusicVolume());
+            SoundManager.playSound("sound_menu_change", Globals.get().GeneralGameSettings.getMusicVolume());
             return IncrementChange.NoIncrement;
         }
 
         public override string getValue()
         {
             // A raw level of zero shows as "Off"; any other level shows as that many bars.
-            if (Globals.@get().GeneralGameSettings.getRawMusicVolume() == 0)
+            if (Globals.get().GeneralGameSettings.getRawMusicVolume() == 0)
             {
                 return "Off";
             }
             else
             {
-                return string.Format("{0}", Util.Multiply("|", Globals.@get().GeneralGameSettings.getRawMusicVolume()));
+                return string.Format("{0}", Util.Multiply("|", Globals.get().GeneralGameSettings.getRawMusicVolume()));
             }
         }
 
@@ -209,28 +209,28 @@ namespace InsaneGame4.GameStates
 
         public override IncrementChange increment()
         {
-            Globals.@get().GeneralGameSettings.incrementSoundVolume();
+            Globals.get().GeneralGameSettings.incrementSoundVolume();
             // Sound volume has no music to update; only the preview sound plays at the new level.
-            SoundManager.playSound("sound_menu_change", Globals.@get().GeneralGameSettings.getSoundVolume());
+            SoundManager.playSound("sound_menu_change", Globals.get().GeneralGameSettings.getSoundVolume());
             return IncrementChange.NoIncrement;
         }
 
         public override IncrementChange decrement()
         {
-            Globals.@get().GeneralGameSettings.decrementSoundVolume();
-            SoundManager.playSound("sound_menu_change", Globals.@get().GeneralGameSettings.getSoundVolume());
+            Globals.get().GeneralGameSettings.decrementSoundVolume();
+            SoundManager.playSound("sound_menu_change", Globals.get().GeneralGameSettings.getSoundVolume());
             return IncrementChange.NoIncrement;
         }
 
         public override string getValue()
         {
-            if (Globals.@get().GeneralGameSettings.getRawSoundVolume() == 0)
+            if (Globals.get().GeneralGameSettings.getRawSoundVolume() == 0)
             {
                 return "Off";
             }
             else
             {
-                return string.Format("{0}", Util.Multiply("|", Globals.@get().GeneralGameSettings.getRawSoundVolume()));
+                return string.Format("{0}", Util.Multiply("|", Globals.get().GeneralGameSettings.getRawSoundVolume()));
             }
         }
 
@@ -252,17 +252,17 @@ namespace InsaneGame4.GameStates
         /// </summary>
         public override IncrementChange increment()
         {
-            return Globals.@get().GeneralGameSettings.incrementScreenScale();
+            return Globals.get().GeneralGameSettings.incrementScreenScale();
         }
 
         public override IncrementChange decrement()
         {
-            return Globals.@get().GeneralGameSettings.decrementScreenScale();
+            return Globals.get().GeneralGameSettings.decrementScreenScale();
         }
 
         public override string getValue()
         {
-            return Globals.@get().GeneralGameSettings.getScreenScaleString();
+            return Globals.get().GeneralGameSettings.getScreenScaleString();
         }
 
         public override float getValueWidth()

@@ -419,7 +419,7 @@ namespace InsaneGame4.GameStates
 				{
 					Ship ship = Globals.get().WorldInfo.CurrentWorld.Ships[i] as Ship;
 					if (!ship.IsAlive)
-						dead.Add((Controller)ship.Controller);
+						dead.Add(ship.Controller);
 				}
 
 				if (dead.Count > 0)

@@ -1047,7 +1047,7 @@ namespace InsaneGame4.GameStates
                         if (playerSelection(i) != 3)
                         {
                             spriteBatch.Draw(textureArrow, mainBorderBox.Position + offset + new Vector2(0, 25) +
-                                new Vector2((float)(shipTex.Width * 0.5f + 10), 0) +
+                                new Vector2(shipTex.Width * 0.5f + 10, 0) +
                                 new Vector2((float)((timer * 1000) % 500) * 0.02f, 0), null,
                                 Color.White * (float)((((timer * 1000) % 500) * 0.002f)), 0,
                                 Util.textureCentre(textureArrow), 1, SpriteEffects.None, 1);
@@ -1057,7 +1057,7 @@ namespace InsaneGame4.GameStates
                         {
 
                             spriteBatch.Draw(textureArrow, mainBorderBox.Position + offset + new Vector2(0, 25) +
-                                new Vector2((float)(shipTex.Width * -0.5f - 10), 0) +
+                                new Vector2(shipTex.Width * -0.5f - 10, 0) +
                                 new Vector2((float)((timer * 1000) % 500) * -0.02f, 0), null,
                                 Color.White * (float)((((timer * 1000) % 500) * 0.002f)), 0,
                                 Util.textureCentre(textureArrow), 1, SpriteEffects.FlipHorizontally, 1);

@@ -186,7 +186,7 @@ namespace InsaneGame4.Menu
                 // While padlockTimer falls from 1 to 0 the padlock turns toward red, rocks two
                 // full cycles up to PiOver4*0.4 radians and swells up to 20%; at 0 it rests white,
                 // upright and at scale 1.
-                spriteBatch.Draw(padlockTexture, position + new Vector2(font.MeasureString(title).X + 30, 0), null, Color.Lerp(Color.White, Color.Red, (float)Math.Sin(padlockTimer * MathHelper.Pi) * 0.5f) * (float)Util.makeTimerBetween0and1(normalisedTransitionTimer, 0.5, 1.0), (float)Math.Sin(padlockTimer * MathHelper.TwoPi * 2) * (float)MathHelper.PiOver4 * 0.4f, Util.textureSize(padlockTexture) * 0.5f, 1.0f + (float)Math.Max(0, Math.Sin((1 - padlockTimer) * MathHelper.Pi * 2)) * 0.2f, SpriteEffects.None, 0);
+                spriteBatch.Draw(padlockTexture, position + new Vector2(font.MeasureString(title).X + 30, 0), null, Color.Lerp(Color.White, Color.Red, (float)Math.Sin(padlockTimer * MathHelper.Pi) * 0.5f) * (float)Util.makeTimerBetween0and1(normalisedTransitionTimer, 0.5, 1.0), (float)Math.Sin(padlockTimer * MathHelper.TwoPi * 2) * MathHelper.PiOver4 * 0.4f, Util.textureSize(padlockTexture) * 0.5f, 1.0f + (float)Math.Max(0, Math.Sin((1 - padlockTimer) * MathHelper.Pi * 2)) * 0.2f, SpriteEffects.None, 0);
             }
         }
     }

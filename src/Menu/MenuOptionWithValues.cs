@@ -31,8 +31,7 @@ namespace InsaneGame4.Menu
         /// </summary>
         public virtual string[] getValues()
         {
-            string[] v = { getValue() };
-            return v;
+            return new string[] { getValue() };
         }
 
         public virtual int getCurrentValueIndex()

@@ -549,8 +549,8 @@ namespace InsaneGame4.Terrain
                     int bgxs = x;
                     int bgys = bgi;
                     int bgixs = bgix;
-                    int bgxe = x + (int)collisionWidth;
-                    int bgye = bgi + (int)collisionWidth;
+                    int bgxe = x + collisionWidth;
+                    int bgye = bgi + collisionWidth;
                     bool fasttest = true;
 
                     // Any clamp means the square crosses a map edge, so the unrolled lookup, which
@@ -559,9 +559,9 @@ namespace InsaneGame4.Terrain
                         bgixs -= x; fasttest = false; }
                     if (bgys < 0) { bgys = 0;
                         bgixs -= bgi * width; fasttest = false; }
-                    if (bgxe >= width) { bgxe = (int)width - 1;
+                    if (bgxe >= width) { bgxe = width - 1;
                         fasttest = false; }
-                    if (bgye >= height) { bgye = (int)height - 1;
+                    if (bgye >= height) { bgye = height - 1;
                         fasttest = false; }
 
                     if (fasttest)
@@ -876,8 +876,8 @@ namespace InsaneGame4.Terrain
                 {
                     if (terrainCollisionMap[backgroundi] != 0)
                     {
-                        bgIntersectX += (int)objectX - centrex;
-                        bgIntersectY += (int)objectY - centrey;
+                        bgIntersectX += objectX - centrex;
+                        bgIntersectY += objectY - centrey;
                         
                         bgInside = true;
                     }

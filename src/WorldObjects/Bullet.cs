@@ -133,18 +133,18 @@ namespace InsaneGame4.WorldObjects
             {
                 // Blend toward cyan when time is slowed. A multiplier of 0 gives a half-cyan
                 // colour; 1 gives the plain colour.
-                drawColour = Color.Lerp(Color.Cyan, colour, 0.5f + (float)oldTimeMultiplier * 0.5f);
+                drawColour = Color.Lerp(Color.Cyan, colour, 0.5f + oldTimeMultiplier * 0.5f);
             }
 
             // Stretch along the direction of travel, never below 1. Speed 1000 at normal time
             // gives a length scale of 2; with a multiplier of 0.5, 1.5 is added.
-            spriteBatch.Draw(texture, pos, null, drawColour, ang, textureCentrepoint, new Vector2(Math.Max(1f, vel.Length() * 0.002f + (float)(1.0f - oldTimeMultiplier) * 3.0f), 1f), SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(texture, pos, null, drawColour, ang, textureCentrepoint, new Vector2(Math.Max(1f, vel.Length() * 0.002f + (1.0f - oldTimeMultiplier) * 3.0f), 1f), SpriteEffects.None, 0.0f);
         }
 
         public override void drawSimulation(SpriteBatch spriteBatch)
         {
             // Same stretch as draw(), in faint white for the simulation pass.
-            spriteBatch.Draw(texture, pos, null, Color.White * 0.03f, ang, textureCentrepoint, new Vector2(Math.Max(1f, vel.Length() * 0.002f + (float)(1.0f - oldTimeMultiplier) * 3.0f), 1f), SpriteEffects.None, 0.0f);
+            spriteBatch.Draw(texture, pos, null, Color.White * 0.03f, ang, textureCentrepoint, new Vector2(Math.Max(1f, vel.Length() * 0.002f + (1.0f - oldTimeMultiplier) * 3.0f), 1f), SpriteEffects.None, 0.0f);
         }
     }
 }

@@ -47,9 +47,7 @@ namespace InsaneGame4.WorldObjects
             {
                 // The mass scales by the cube of the remaining life fraction,
                 // (maxLife - life)/maxLife. At half life the factor is 0.125.
-                float moddedmass = this.mass * (float)Math.Pow((this.maxLife - this.life) / this.maxLife,3);
-
-                return moddedmass;
+                return this.mass * (float)Math.Pow((this.maxLife - this.life) / this.maxLife,3);
             }
         }
     }

@@ -909,7 +909,7 @@ namespace InsaneGame4.WorldObjects
                 Ship s = (Ship)ships[i];
 
                 // The firing body is skipped so a shot cannot hit its own ship at the muzzle.
-                if ((object)s == sourceBody)
+                if (s == sourceBody)
                 {
                     continue;
                 }
@@ -1028,7 +1028,7 @@ namespace InsaneGame4.WorldObjects
                         // speed. The source of the slow-down keeps at least 0.6.
                         float slowDownLimit = slowDownStrength * 0.8f + 0.2f;
 
-                        if ((object)body == (object)timeslowSource)
+                        if (body == timeslowSource)
                         {
                             slowDownLimit = slowDownStrength * 0.4f + 0.6f;
                         }
