@@ -472,7 +472,7 @@ namespace InsaneGame4
             Globals.get().update(seconds);
 
             Stack<GameState> inTransition = new Stack<GameState>();
-            GameState temp;
+            GameState returnedState;
             GameState gameState;
             GameState exitState = null;
 
@@ -493,13 +493,13 @@ namespace InsaneGame4
                 // state below it updates with input ignored.
                 bool reactToInput = (inTransition.Count == 0);
 
-                temp = gameState.update(seconds, reactToInput);
+                returnedState = gameState.update(seconds, reactToInput);
 
-                if (temp != null)
+                if (returnedState != null)
                 {
                     // If more than one state returns a new state, the last (lowest) one wins and
                     // the earlier ones are dropped.
-                    exitState = temp;
+                    exitState = returnedState;
                 }
 
                 // A state that has finished its transition (Inactive) is not pushed back, so this
@@ -572,8 +572,8 @@ namespace InsaneGame4
                 Globals.get().BooleanStates.ClearSimulationRendertargetsNextFrame = false;
             }
 
+            Stack<GameState> gameStatesToDraw = new Stack<GameState>();
             Stack<GameState> gameStatesToDrawSimulationFor = new Stack<GameState>();
-            Stack<GameState> gameStatesToDrawFor = new Stack<GameState>();
             GameState gameState = null;
             if ( gameStates.Count > 0)
             {
@@ -587,8 +587,8 @@ namespace InsaneGame4
             {
                 // Both stacks fill top-first, so popping them later gives bottom-first order and
                 // lower layers are drawn before higher ones.
+                gameStatesToDraw.Push(gameState);
                 gameStatesToDrawSimulationFor.Push(gameState);
-                gameStatesToDrawFor.Push(gameState);
                 if (gameStates.Count > 0)
                 {
                     gameState = gameStates.Pop();
@@ -602,8 +602,8 @@ namespace InsaneGame4
             // gameStates.
             if (gameState != null)
             {
+                gameStatesToDraw.Push(gameState);
                 gameStatesToDrawSimulationFor.Push(gameState);
-                gameStatesToDrawFor.Push(gameState);
             }
 
             GraphicsDevice.SetRenderTarget(frame);
@@ -611,12 +611,12 @@ namespace InsaneGame4
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
           
-            while (gameStatesToDrawSimulationFor.Count > 0)
+            while (gameStatesToDraw.Count > 0)
             {                
-                gameStatesToDrawSimulationFor.Peek().draw(spriteBatch);
+                gameStatesToDraw.Peek().draw(spriteBatch);
                 // Each state drawn is pushed back onto gameStates. After this loop the stack is in
                 // its original order again, including the blocking state.
-                gameStates.Push(gameStatesToDrawSimulationFor.Pop());
+                gameStates.Push(gameStatesToDraw.Pop());
             }
             spriteBatch.End();
 
@@ -634,9 +634,9 @@ namespace InsaneGame4
                 spriteBatch.Draw(simulation[futureSimulationRT], Vector2.Zero, Color.White);
                 spriteBatch.End();
 
-                while (gameStatesToDrawFor.Count > 0)
+                while (gameStatesToDrawSimulationFor.Count > 0)
                 {
-                    gameStatesToDrawFor.Pop().drawSimulation(spriteBatch);
+                    gameStatesToDrawSimulationFor.Pop().drawSimulation(spriteBatch);
                 }
 
                 // currentDuplicateRT is filled with a copy of the current height map but is never
@@ -711,11 +711,11 @@ namespace InsaneGame4
             // The background terrain is drawn straight to the back buffer through the distortion
             // shader, using the latest simulation output as its height map, so the ripples bend
             // the background.
-            if (Globals.get().BackgroundTerrain2 != null)
+            if (Globals.get().BackgroundTerrain != null)
             {
                 MediaStore.getEffect("distortionShader").Parameters["heightmap"].SetValue(simulation[futureSimulationRT]);
                 spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque, null, null, null, MediaStore.getEffect("distortionShader"));
-                Globals.get().BackgroundTerrain2.draw(spriteBatch);
+                Globals.get().BackgroundTerrain.draw(spriteBatch);
                 spriteBatch.End();
             }
 

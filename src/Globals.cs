@@ -65,11 +65,11 @@ namespace InsaneGame4
 
             // Background terrain starts null, so it must be assigned before the first update, or
             // update throws.
-            backgroundTerrain2 = null;
+            backgroundTerrain = null;
         }
 
-        private BackgroundTerrain backgroundTerrain2;
-        public BackgroundTerrain BackgroundTerrain2 { get { return backgroundTerrain2; } set { backgroundTerrain2 = value; } }
+        private BackgroundTerrain backgroundTerrain;
+        public BackgroundTerrain BackgroundTerrain { get { return backgroundTerrain; } set { backgroundTerrain = value; } }
 
         //Create Globals object on request if needed.
         public static Globals get()
@@ -89,7 +89,7 @@ namespace InsaneGame4
                 controllers[i].updateRumble(seconds);
             }
             insaneParameters.update(seconds);
-            backgroundTerrain2.update(seconds);
+            backgroundTerrain.update(seconds);
         }
 
         /// <summary>

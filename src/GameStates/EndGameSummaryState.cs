@@ -51,9 +51,9 @@ namespace InsaneGame4.GameStates
             {
                 for (int j = 0; j < playerScoreOrder.Length - 1; ++j)
                 {
-                    int iScore = Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[j]).Score;
-                    int jScore = Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[j + 1]).Score;
-                    if (iScore > jScore)
+                    int score = Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[j]).Score;
+                    int nextScore = Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[j + 1]).Score;
+                    if (score > nextScore)
                     {
                         int temp = playerScoreOrder[j];
                         playerScoreOrder[j] = playerScoreOrder[j + 1];
@@ -78,7 +78,7 @@ namespace InsaneGame4.GameStates
             // Opening burst of 200 particles in the winning ship's colour.
             Globals.get().WorldInfo.CurrentWorld.createParticles(200, new Vector2(384, 144), Vector2.Zero, 500, Globals.get().ShipInfo.getShipColour(Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[playerScoreOrder.Length - 1]).ShipIndex), 4.0);
 
-            Globals.get().BackgroundTerrain2.setColourCycling(true);
+            Globals.get().BackgroundTerrain.setColourCycling(true);
 
             // The trial overlay is only wanted for a trial-mode tutorial; in every other case it
             // is marked as already shown.
@@ -177,14 +177,14 @@ namespace InsaneGame4.GameStates
             int numParticlesToEmit = particleTimer.numParticlesToEmit(seconds);
             for (int i = 0; i < numParticlesToEmit; ++i)
             {
-                Color partcicleColour = Color.Lerp(Globals.get().ShipInfo.getShipColour(Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[playerScoreOrder.Length - 1]).ShipIndex), Color.White, Util.getRandomFloat(0.5f));
+                Color particleColour = Color.Lerp(Globals.get().ShipInfo.getShipColour(Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[playerScoreOrder.Length - 1]).ShipIndex), Color.White, Util.getRandomFloat(0.5f));
                 // Compares the top two scores, so it needs at least two players; on a tie
                 // particles get random colours instead of the winner's.
                 if (Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[playerScoreOrder.Length - 1]).Score == Globals.get().CurrentGameInfo.getPlayerData(playerScoreOrder[playerScoreOrder.Length - 2]).Score)
                 {
-                    partcicleColour = Util.getRandomColour();
+                    particleColour = Util.getRandomColour();
                 }
-                Globals.get().WorldInfo.CurrentWorld.createParticles(15, Globals.get().WorldInfo.getRandomVectorWithinWorld(), Vector2.Zero, 400, partcicleColour, 3.0);
+                Globals.get().WorldInfo.CurrentWorld.createParticles(15, Globals.get().WorldInfo.getRandomVectorWithinWorld(), Vector2.Zero, 400, particleColour, 3.0);
             }
 
             Globals.get().WorldInfo.CurrentWorld.updateParticlesOnly(seconds);
@@ -312,8 +312,7 @@ namespace InsaneGame4.GameStates
             // score to draw the banner.
             if (playerGroupNum == 1)
             {
-                string victory = "";
-                victory = "It's a draw!";
+                string victory = "It's a draw!";
 
                 Color c = Util.getRandomColour();
 

@@ -67,11 +67,11 @@ namespace InsaneGame4.GameStates
 			// copy the new world out of the new world factory
 			Globals.get().WorldInfo.NextWorld = new World();
 			Globals.get().WorldInfo.switchToNextWorld();
-			Globals.get().BackgroundTerrain2.generate();
+			Globals.get().BackgroundTerrain.generate();
 			// Colour cycling marks insane mode or the final round, which is when NumRoundsPlayed
 			// equals limit − 1.
 			if (Globals.get().CurrentGameInfo.CurrentGameSettings.HasInsaneMode || Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1)
-				Globals.get().BackgroundTerrain2.setColourCycling(true);
+				Globals.get().BackgroundTerrain.setColourCycling(true);
 			// create powerup timer
 			switch (Globals.get().CurrentGameInfo.CurrentGameSettings.getPowerupFrequency())
 			{
@@ -143,13 +143,13 @@ namespace InsaneGame4.GameStates
 			if (!Globals.get().CurrentGameInfo.IsTutorialMode || Globals.get().TutorialManager.hasBeenShown(TutorialType.BlackHoles)) {
 				// Between 0 and 3 gravity sources, picked at random. With reverse gravity, a
 				// result of 0 is raised to 1 so a white hole always appears.
-				int num = Util.getRandomInt(4);
-				if (Globals.get().CurrentRoundInfo.CurrentMutators.isActive(MutatorType.ReverseGravity) && num == 0) {
+				int numGravitySources = Util.getRandomInt(4);
+				if (Globals.get().CurrentRoundInfo.CurrentMutators.isActive(MutatorType.ReverseGravity) && numGravitySources == 0) {
 					// white holes in mutator games need to be MASSIVE or pretty useless
-					num = 1;
+					numGravitySources = 1;
 				}
 
-				for (int i = 0; i < num; i++) {
+				for (int i = 0; i < numGravitySources; i++) {
 					// Strength is picked at random, around 1000 scaled by 0.5 up to 1.5 if the
 					// random value lies in [0,1). It is negated for reverse gravity.
 					float gravity = 1000f * (0.5f + Util.getRandomFloat());
@@ -161,19 +161,19 @@ namespace InsaneGame4.GameStates
 					// skipped.
 					for (int loops = 0; loops < 50; loops ++) {
 						Vector2 pos = Globals.get().WorldInfo.getRandomVectorWithinLevelBoundary(16);
-						bool found = false;
+						bool tooClose = false;
 
 						for (int j = 0; j < Globals.get().WorldInfo.CurrentWorld.Ships.Count; j++)
 							if (Vector2.DistanceSquared(pos, Globals.get().WorldInfo.CurrentWorld.Ships[j].Position) < 200 * 200)
-								found = true;
+								tooClose = true;
 						for (int j = 0; j < Globals.get().WorldInfo.CurrentWorld.Powerups.Count; j++)
 							if (Vector2.DistanceSquared(pos, Globals.get().WorldInfo.CurrentWorld.Powerups[j].Position) < 200 * 200)
-								found = true;
+								tooClose = true;
 						for (int j = 0; j < Globals.get().WorldInfo.CurrentWorld.Hills.Count; j++)
 							if (Vector2.DistanceSquared(pos, Globals.get().WorldInfo.CurrentWorld.Hills[j].Position) < 200 * 200)
-								found = true;
+								tooClose = true;
 						
-						if (!found) {
+						if (!tooClose) {
 							GravitySource grav = new GravitySource(pos, gravity, Globals.get().WorldInfo.CurrentWorld);
 							Globals.get().WorldInfo.CurrentWorld.addGravitySource(grav);
 
@@ -567,66 +567,66 @@ namespace InsaneGame4.GameStates
 					aboutToWin[i].draw(spriteBatch);
 
 			// The countdown text shows 3, 2, 1 as RoundTimer passes 0..1, 1..2 and 2..3. "GO!"
-			// shows from 3 to 4, when num is 0. "Get Ready..." replaces the number only while
+			// shows from 3 to 4, when countdownNumber is 0. "Get Ready..." replaces the number only while
 			// RoundTimer is exactly 0.
 			if (Globals.get().CurrentRoundInfo.RoundTimer <= 4 && shownTutorial == 2)
 			{
-				int num = 3 - (int)Globals.get().CurrentRoundInfo.RoundTimer;
-				string s = String.Format("{0}", num);
+				int countdownNumber = 3 - (int)Globals.get().CurrentRoundInfo.RoundTimer;
+				string countdownText = String.Format("{0}", countdownNumber);
 				// scaleMod follows the fractional part of the current second. For example,
 				// RoundTimer 2.75 gives a fraction of 0.75, which grows the text and fades it out
 				// as the second ends.
 				float scaleMod = (float)Util.makeTimerBetween0and1(Globals.get().CurrentRoundInfo.RoundTimer - (int)Globals.get().CurrentRoundInfo.RoundTimer, 0.5, 1);
 				if (Globals.get().CurrentRoundInfo.RoundTimer == 0)
-					s = "Get Ready...";
+					countdownText = "Get Ready...";
 				
 				Color colour = Color.White;
 				float fadeIn = 1f - scaleMod;
-				if (num == 0)
+				if (countdownNumber == 0)
 				{
-					s = "GO!";
+					countdownText = "GO!";
 					colour = Util.getRandomColour();
 				}
 
-				spriteBatch.DrawString(bigFont, s, new Vector2(640, 216) + new Vector2(2, 2),
+				spriteBatch.DrawString(bigFont, countdownText, new Vector2(640, 216) + new Vector2(2, 2),
 					Color.Black * fadeIn,
 					0,
-					bigFont.MeasureString(s) * 0.5f,
+					bigFont.MeasureString(countdownText) * 0.5f,
 					1f + scaleMod,
 					SpriteEffects.None, 0);
-				spriteBatch.DrawString(bigFont, s, new Vector2(640, 216),
+				spriteBatch.DrawString(bigFont, countdownText, new Vector2(640, 216),
 					colour * fadeIn,
 					0,
-					bigFont.MeasureString(s) * 0.5f,
+					bigFont.MeasureString(countdownText) * 0.5f,
 					1f + scaleMod,
 					SpriteEffects.None, 0);
 
-				string s2 = "";
+				string subtitle = "";
 				colour = Color.White;
 				fadeIn = 1;
 				// A limit of -1 means no limit. When the round limit is set, the kill limit is
 				// mentioned only if it is lower than the round limit.
 				if (Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() > -1)
 				{
-					s2 = String.Format("Round {0} of {1}", Globals.get().CurrentGameInfo.NumRoundsPlayed + 1, Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit());
+					subtitle = String.Format("Round {0} of {1}", Globals.get().CurrentGameInfo.NumRoundsPlayed + 1, Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit());
 					if (Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit() > -1 && Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit() < Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit())
-						s2 += String.Format(" (or first to {0})", Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit());
+						subtitle += String.Format(" (or first to {0})", Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit());
 					if (Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1)
-						s2 = "IT'S THE FINAL ROUND!";
+						subtitle = "IT'S THE FINAL ROUND!";
 				}
 				else if (Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit() > -1)
 				{
-					s2 = String.Format("First to {0} points", Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit());
+					subtitle = String.Format("First to {0} points", Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit());
 				}
 				else
 				{
 					if (Globals.get().CurrentGameInfo.NumRoundsPlayed > 0) 
-						s2 = "Carry on playing...";
+						subtitle = "Carry on playing...";
 					else
-						s2 = "Destroy each other to win!";
+						subtitle = "Destroy each other to win!";
 				}
 
-				if (num == 0 || Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1)
+				if (countdownNumber == 0 || Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1)
 					colour = Util.getRandomColour();
 				if (Globals.get().CurrentRoundInfo.RoundTimer >= 3)
 					fadeIn = 1f - scaleMod;
@@ -635,18 +635,18 @@ namespace InsaneGame4.GameStates
 				if (Globals.get().CurrentRoundInfo.RoundTimer < 0.5)
 					fadeIn = (float)Globals.get().CurrentRoundInfo.RoundTimer * 2;
 
-				spriteBatch.DrawString(bigFont, s2, new Vector2(640, 144) + new Vector2(2, 2),
+				spriteBatch.DrawString(bigFont, subtitle, new Vector2(640, 144) + new Vector2(2, 2),
 					Color.Black * fadeIn,
-					(num == 0 && Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1) ? scaleMod * ((float)Math.PI * 2) : 0,
-					bigFont.MeasureString(s2) * 0.5f,
-					(num == 0) ? 1f + scaleMod : 1f,
+					(countdownNumber == 0 && Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1) ? scaleMod * ((float)Math.PI * 2) : 0,
+					bigFont.MeasureString(subtitle) * 0.5f,
+					(countdownNumber == 0) ? 1f + scaleMod : 1f,
 					SpriteEffects.None, 0);
 
-				spriteBatch.DrawString(bigFont, s2, new Vector2(640, 144),
+				spriteBatch.DrawString(bigFont, subtitle, new Vector2(640, 144),
 					colour * fadeIn,
-					(num == 0 && Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1) ? scaleMod * ((float)Math.PI * 2) : 0,
-					bigFont.MeasureString(s2) * 0.5f,
-					(num == 0) ? 1f + scaleMod : 1f,
+					(countdownNumber == 0 && Globals.get().CurrentGameInfo.NumRoundsPlayed == Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit() - 1) ? scaleMod * ((float)Math.PI * 2) : 0,
+					bigFont.MeasureString(subtitle) * 0.5f,
+					(countdownNumber == 0) ? 1f + scaleMod : 1f,
 					SpriteEffects.None, 0);
 			}
 
@@ -724,13 +724,13 @@ namespace InsaneGame4.GameStates
 				for (int attempts = 0; attempts < 50; attempts ++)
 				{
 					Vector2 pos = Globals.get().WorldInfo.getRandomVectorWithinLevelBoundary(64);
-					bool found = false;
+					bool tooClose = false;
 
 					for (int j = 0; j < Globals.get().WorldInfo.CurrentWorld.Ships.Count; j++)
 						if (Vector2.DistanceSquared(pos, Globals.get().WorldInfo.CurrentWorld.Ships[j].Position) < 200 * 200)
-							found = true;
+							tooClose = true;
 						
-					if (!found) {
+					if (!tooClose) {
 						Hill h = new Hill(pos, Globals.get().WorldInfo.CurrentWorld);
 						Globals.get().WorldInfo.CurrentWorld.addHill(h);
 
@@ -783,8 +783,8 @@ namespace InsaneGame4.GameStates
 
 				// powerupTimer is null when the frequency is None, so this line is only reached
 				// when the check above has passed.
-				int num = this.powerupTimer.numParticlesToEmit(buffedSeconds);
-				for (int i = 0; i < num; i++)
+				int numPowerupsToAdd = this.powerupTimer.numParticlesToEmit(buffedSeconds);
+				for (int i = 0; i < numPowerupsToAdd; i++)
 					// add a random powerup container into the world
 					Globals.get().WorldInfo.CurrentWorld.addRandomPowerupContainer();
 			}

@@ -70,7 +70,7 @@ namespace InsaneGame4.GameStates
             Globals.get().WorldInfo.CurrentWorld.addGravitySource(new GravitySource(new Vector2(480, 480) * 0.5f * 2.0f, 2000, Globals.get().WorldInfo.CurrentWorld));
             Globals.get().WorldInfo.CurrentWorld.createParticles(200, new Vector2(640, 360) * 2.0f * 0.5f, Vector2.Zero, 600, Color.Yellow, 4);
             
-            Globals.get().BackgroundTerrain2 = new BackgroundTerrain();
+            Globals.get().BackgroundTerrain = new BackgroundTerrain();
             
             mainMenu = new MenuBox();
             mainMenu.addOption(new MenuOption("Deathmatch", new MenuCallback(menuDeathmatch)));
@@ -150,9 +150,9 @@ namespace InsaneGame4.GameStates
                     const string filename = "savegame.sav";
                     if (container.FileExists(filename))
                     {
-                        BinaryReader read = new BinaryReader(container.OpenFile(filename, FileMode.Open));
-                        Globals.get().GeneralGameSettings.load(read);
-                        read.Close();
+                        BinaryReader reader = new BinaryReader(container.OpenFile(filename, FileMode.Open));
+                        Globals.get().GeneralGameSettings.load(reader);
+                        reader.Close();
                     }
                     StorageManager.closeStorageContainer();
 
@@ -237,8 +237,8 @@ namespace InsaneGame4.GameStates
 
         public override void draw(SpriteBatch spriteBatch)
         {
-            SpriteFont f = MediaStore.getFont("font");
-            SpriteFont bigf = MediaStore.getFont("bigfont");
+            SpriteFont font = MediaStore.getFont("font");
+            SpriteFont bigFont = MediaStore.getFont("bigfont");
 
             Globals.get().WorldInfo.CurrentWorld.draw(spriteBatch);   
             
@@ -256,14 +256,14 @@ namespace InsaneGame4.GameStates
                     titlePosition = Vector2.Lerp(new Vector2(640, 260) * 2.0f * 0.5f, titlePosition, (float)Util.smoothTransition(timer));
                     titleScale = 1 - (float)Util.smoothTransition(timer);
                 }
-                spriteBatch.DrawString(bigf, "INSANE GAME", titlePosition, Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi) * MathHelper.PiOver4 * 0.8f, bigf.MeasureString("INSANE GAME") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f + titleScale, SpriteEffects.None, 0);
+                spriteBatch.DrawString(bigFont, "INSANE GAME", titlePosition, Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi) * MathHelper.PiOver4 * 0.8f, bigFont.MeasureString("INSANE GAME") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f + titleScale, SpriteEffects.None, 0);
 
                 if (Guide.IsTrialMode)
                 {
-                    spriteBatch.DrawString(bigf, "TRIAL MODE", new Vector2(450, 400) * 2.0f * 0.5f, Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 1.5) * MathHelper.PiOver4 * 0.8f, bigf.MeasureString("TRIAL MODE") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
+                    spriteBatch.DrawString(bigFont, "TRIAL MODE", new Vector2(450, 400) * 2.0f * 0.5f, Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 1.5) * MathHelper.PiOver4 * 0.8f, bigFont.MeasureString("TRIAL MODE") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f, SpriteEffects.None, 0);
                 }
 
-                spriteBatch.DrawString(f, "Made by Alex Morgan and Sam Carter", new Vector2(670, 610 + (float)Util.smoothTransition(1 - transitionTimer.NormalisedTransitionTimer) * 10) * 2.0f * 0.5f, Color.White * (float)Util.smoothTransition(transitionTimer.NormalisedTransitionTimer));
+                spriteBatch.DrawString(font, "Made by Alex Morgan and Sam Carter", new Vector2(670, 610 + (float)Util.smoothTransition(1 - transitionTimer.NormalisedTransitionTimer) * 10) * 2.0f * 0.5f, Color.White * (float)Util.smoothTransition(transitionTimer.NormalisedTransitionTimer));
             }
 
             // After the splash the screen is already visible, so the fade from black is skipped.

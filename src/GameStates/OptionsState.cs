@@ -21,7 +21,7 @@ namespace InsaneGame4.GameStates
     /// </summary>
     public class OptionsState : GameState
     {
-        MenuBox mainMenu;
+        MenuBox menu;
         MenuTextBox pressAToCustomise;
         GameModeOption gameModeOption;
         PowerupsOption powerupsOption;
@@ -49,21 +49,21 @@ namespace InsaneGame4.GameStates
 
             powerupsOption = new PowerupsOption("Random powerups", new MenuCallback(customisePowerups));
 
-            mainMenu = new MenuBox();
-            mainMenu.addOption(new ScoreLimitOption("First to score", null));
-            mainMenu.addOption(new RoundLimitOption("Number of rounds", null));
-            mainMenu.addOption(new RandomTerrainOption("Random terrain", null));
-            mainMenu.addOption(gameModeOption);
-            mainMenu.addOption(powerupsOption);
-            mainMenu.addOption(new InsaneModeOption("Insane mode", null));
-            mainMenu.addOption(new AIDifficultyOption("AI difficulty", null));
-            mainMenu.addOption(new BlankMenuOption());
-            mainMenu.addOption(new MenuOption("GO!", new MenuCallback(showPlayerSelect)));
+            menu = new MenuBox();
+            menu.addOption(new ScoreLimitOption("First to score", null));
+            menu.addOption(new RoundLimitOption("Number of rounds", null));
+            menu.addOption(new RandomTerrainOption("Random terrain", null));
+            menu.addOption(gameModeOption);
+            menu.addOption(powerupsOption);
+            menu.addOption(new InsaneModeOption("Insane mode", null));
+            menu.addOption(new AIDifficultyOption("AI difficulty", null));
+            menu.addOption(new BlankMenuOption());
+            menu.addOption(new MenuOption("GO!", new MenuCallback(showPlayerSelect)));
             // Option indices follow the order they are added: 3 is game modes, 4 is powerups, 8 is
             // GO!.
-            mainMenu.layout(new Vector2(575, 195));
+            menu.layout(new Vector2(575, 195));
             // Start with GO! selected.
-            mainMenu.setCurrentOption(8);
+            menu.setCurrentOption(8);
             pressAToCustomise = new MenuTextBox(new Vector2(930, 590 + 24), "#pic:A_button# Customise", Vector2.Zero, Color.Gray, "font", 0);
             pressAToCustomise.disable();
 
@@ -73,7 +73,7 @@ namespace InsaneGame4.GameStates
         public override void destroy()
         {
             transitionTimer.destroy();
-            mainMenu.destroy();
+            menu.destroy();
             pressAToCustomise.destroy();
         }
 
@@ -111,16 +111,16 @@ namespace InsaneGame4.GameStates
                     // option is selected.
                     if (pressAToCustomise.IsActive)
                     {
-                        if ((mainMenu.getCurrentOption() != 3 || !gameModeOption.isCustom()) &&
-                            (mainMenu.getCurrentOption() != 4 || !powerupsOption.isCustom()))
+                        if ((menu.getCurrentOption() != 3 || !gameModeOption.isCustom()) &&
+                            (menu.getCurrentOption() != 4 || !powerupsOption.isCustom()))
                         {
                             pressAToCustomise.destroy();
                         }
                     }
                     else
                     {
-                        if ((mainMenu.getCurrentOption() == 3 && gameModeOption.isCustom()) ||
-                            (mainMenu.getCurrentOption() == 4 && powerupsOption.isCustom()))
+                        if ((menu.getCurrentOption() == 3 && gameModeOption.isCustom()) ||
+                            (menu.getCurrentOption() == 4 && powerupsOption.isCustom()))
                         {
                             pressAToCustomise.reset();
                         }
@@ -131,7 +131,7 @@ namespace InsaneGame4.GameStates
                     {
                         XboxController controller = Globals.get().Controllers[i];
                         GameState nextState;
-                        nextState = mainMenu.control(controller);
+                        nextState = menu.control(controller);
                         if (nextState != null)
                         {
                             return nextState;
@@ -153,7 +153,7 @@ namespace InsaneGame4.GameStates
                     }
                     break;
             }
-            mainMenu.update(seconds);
+            menu.update(seconds);
             pressAToCustomise.update(seconds);
 
             int numParticles = particleTimer.numParticlesToEmit(seconds);
@@ -172,7 +172,7 @@ namespace InsaneGame4.GameStates
         {
             // Dims the screen behind the menu, up to 20% black as the transition completes.
             spriteBatch.Draw(MediaStore.getTexture2D("lineblank"), new Rectangle(0, 0, 1280, 720), null, Color.Black * (float)transitionTimer.NormalisedTransitionTimer * 0.2f, 0.0f, Vector2.Zero, SpriteEffects.None, 1.0f);
-            mainMenu.draw(spriteBatch);
+            menu.draw(spriteBatch);
             pressAToCustomise.draw(spriteBatch);
         }
 

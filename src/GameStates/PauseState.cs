@@ -18,7 +18,7 @@ namespace InsaneGame4.GameStates
     class PauseState : GameState
     {
         MenuTextBox pause;
-        MenuTextBox playAgain;
+        MenuTextBox instructions;
         PlayerScoreWidget scoreWidget;
 
         bool askedForEndConfirmation;
@@ -40,7 +40,7 @@ namespace InsaneGame4.GameStates
             blockDraw = false;
             scoreWidget = new PlayerScoreWidget(true);
             pause = new MenuTextBox(new Vector2(640, 144), "Paused", Vector2.Zero, Color.White, "bigfont", 0);
-            playAgain = new MenuTextBox(new Vector2(640, 590), "#pic:X_button_i# Options    #pic:B_button_i# Exit game", Vector2.Zero, Color.Gray, "font", 0);
+            instructions = new MenuTextBox(new Vector2(640, 590), "#pic:X_button_i# Options    #pic:B_button_i# Exit game", Vector2.Zero, Color.Gray, "font", 0);
             transitionTimer = new TransitionTimer(0.4);
             // This flag and the lowered music are both restored in destroy, so every way of
             // leaving the pause screen has to go through destroy.
@@ -51,7 +51,7 @@ namespace InsaneGame4.GameStates
         public override void destroy()
         {
             pause.destroy();
-            playAgain.destroy();
+            instructions.destroy();
             scoreWidget.destroy();
             transitionTimer.setState(TransitionState.Inactive);
             Globals.get().BooleanStates.GamePaused = false;
@@ -118,7 +118,7 @@ namespace InsaneGame4.GameStates
             }
 
             pause.update(seconds);
-            playAgain.update(seconds);
+            instructions.update(seconds);
             scoreWidget.update(seconds);
             return null;
         }
@@ -127,7 +127,7 @@ namespace InsaneGame4.GameStates
         {
             scoreWidget.draw(spriteBatch);
             pause.draw(spriteBatch);
-            playAgain.draw(spriteBatch);
+            instructions.draw(spriteBatch);
         }
 
         public override void drawSimulation(SpriteBatch spriteBatch)

@@ -61,7 +61,7 @@ namespace InsaneGame4.GameStates
                 }
             }
 
-            bool reachedNewLimit = false;
+            bool reachedScoreLimit = false;
 
             int playerCount = Globals.get().CurrentRoundInfo.PlayerData.Count;
             playerIndexByRank = new int[playerCount];
@@ -132,8 +132,8 @@ namespace InsaneGame4.GameStates
                 newRankByPlayerIndex[newPlayerIndexByRank[index]] = index;
             }
 
-            float roundOffset = 512;
-            float scoreSetOffset = 768;
+            float scoreIndicatorX = 512;
+            float roundIndicatorX = 768;
 
             int killLimit = Globals.get().CurrentGameInfo.CurrentGameSettings.getKillLimit();
             int roundLimit = Globals.get().CurrentGameInfo.CurrentGameSettings.getRoundLimit();
@@ -141,11 +141,11 @@ namespace InsaneGame4.GameStates
             // With only one indicator shown, it is centred at x 640 rather than at 512 or 768.
             if (killLimit == -1)
             {
-                scoreSetOffset = 640;
+                roundIndicatorX = 640;
             }
             if (roundLimit == -1)
             {
-                roundOffset = 640;
+                scoreIndicatorX = 640;
             }
 
             string scoreLimitText = String.Format("First to {0} points", killLimit);
@@ -172,24 +172,24 @@ namespace InsaneGame4.GameStates
                     //check if a player has gone over the limit
                     if (Globals.get().CurrentGameInfo.getPlayerData(newPlayerIndexByRank[newPlayerIndexByRank.Length - 1]).Score >= killLimit)
                     {
-                        reachedNewLimit = true;
-                        roundOffset = 640;
+                        reachedScoreLimit = true;
+                        scoreIndicatorX = 640;
                         scoreLimitText = String.Format("Reached {0} points", killLimit);
                         scoreTextColour = Globals.get().ShipInfo.getShipColour(Globals.get().CurrentGameInfo.getPlayerData(newPlayerIndexByRank[newPlayerIndexByRank.Length - 1]).ShipIndex);
                     }
 
-                    scoreIndicator = new MenuTextBox(new Vector2(roundOffset, 216), scoreLimitText, Vector2.Zero, scoreTextColour, "font", 0.2);
+                    scoreIndicator = new MenuTextBox(new Vector2(scoreIndicatorX, 216), scoreLimitText, Vector2.Zero, scoreTextColour, "font", 0.2);
                 }
                 else
                 {
                     scoreIndicator = null;
-                    scoreSetOffset = 640;
+                    roundIndicatorX = 640;
                 }
             }
             else
             {
                 scoreIndicator = null;
-                scoreSetOffset = 640;
+                roundIndicatorX = 640;
             }
 
             ////If there is a round limit
@@ -197,18 +197,18 @@ namespace InsaneGame4.GameStates
             {
                 // Once the score limit has been reached, only the score message is shown and the
                 // round text is hidden.
-                if (reachedNewLimit == false)
+                if (reachedScoreLimit == false)
                 {
                     if (Globals.get().CurrentGameInfo.NumRoundsPlayed >= roundLimit)
                     {
-                        scoreSetOffset = 640;
+                        roundIndicatorX = 640;
 
                         roundLimitText = String.Format("Finished round {0}!", Globals.get().CurrentGameInfo.NumRoundsPlayed);
 
                         scoreIndicator = null;
                     }
 
-                    roundIndicator = new MenuTextBox(new Vector2(scoreSetOffset, 216), roundLimitText, Vector2.Zero, roundTextColour, "font", 0.2);
+                    roundIndicator = new MenuTextBox(new Vector2(roundIndicatorX, 216), roundLimitText, Vector2.Zero, roundTextColour, "font", 0.2);
                 }
                 else
                 {
@@ -331,11 +331,11 @@ namespace InsaneGame4.GameStates
                 {
                     if (transitionTimer.State == TransitionState.TransitionOn)
                     {
-                        double challengeTimer = Util.makeTimerBetween0and1(transitionTimer.NormalisedTransitionTimer, 0.6, 0.8);
+                        double scorePopTimer = Util.makeTimerBetween0and1(transitionTimer.NormalisedTransitionTimer, 0.6, 0.8);
 
-                        if (challengeTimer > 0)
+                        if (scorePopTimer > 0)
                         {
-                            spriteBatch.DrawString(bigFont, killStatDisplay, new Vector2(columnOffset[1], offsetDraw), Color.White * indicatorAlpha * (1f - (float)challengeTimer), 0, bigFont.MeasureString(killStatDisplay) * 0.5f, scaleDifference + (float)challengeTimer * 2, SpriteEffects.None, 0f);
+                            spriteBatch.DrawString(bigFont, killStatDisplay, new Vector2(columnOffset[1], offsetDraw), Color.White * indicatorAlpha * (1f - (float)scorePopTimer), 0, bigFont.MeasureString(killStatDisplay) * 0.5f, scaleDifference + (float)scorePopTimer * 2, SpriteEffects.None, 0f);
                         }
                         else
                         {

@@ -762,7 +762,7 @@ namespace InsaneGame4.GameStates
 
         /// <summary>
         /// Counts confirmed slots. Every non-AI entry counts as a human. Enough needs at least
-        /// min2players (1) human and at least min2humans players: 2 with AI allowed, 1 without.
+        /// minHumans (1) human and at least minPlayers players: 2 with AI allowed, 1 without.
         /// Enough is tested first. Otherwise, with AI allowed, exactly one confirmed slot of any
         /// kind gives OneAINeeded.
         /// </summary>
@@ -780,20 +780,18 @@ namespace InsaneGame4.GameStates
                         humans += 1;
                 }
 
-            // The names are swapped relative to their use: min2players bounds humans and
-            // min2humans bounds the total.
-            int min2players = 1;
-            int min2humans = 2;
+            int minHumans = 1;
+            int minPlayers = 2;
             if (!allowAI)
             {
-                min2humans = 1;
+                minPlayers = 1;
             }
 
-            if (humans >= min2players && players >= min2humans)
+            if (humans >= minHumans && players >= minPlayers)
                 return EnoughPlayers.Enough;
-            else if(players == min2humans - 1 && allowAI)
+            else if(players == minPlayers - 1 && allowAI)
                 return EnoughPlayers.OneAINeeded;
-            else if(players < min2humans)
+            else if(players < minPlayers)
                 return EnoughPlayers.TooFewPlayers;
             else
                 return EnoughPlayers.TooFewHumans;

@@ -424,16 +424,16 @@ namespace InsaneGame4.GameStates
                                         // the whole screen closes.
                                         playerChoices[i] = -1;
 
-                                        bool ready = true;
+                                        bool allOut = true;
                                         for (int j = 0; j < 4; j++)
                                         {
                                             if (playerChoices[j] > -1)
                                             {
-                                                ready = false;
+                                                allOut = false;
                                                 break;
                                             }
                                         }
-                                        if (ready)
+                                        if (allOut)
                                         {
                                             destroy();
                                         }
@@ -446,10 +446,10 @@ namespace InsaneGame4.GameStates
                                         // The colour range is 0 to 3 with no wrap-around. At
                                         // either end the press is ignored, and no sound or slide
                                         // plays.
-                                        int tempIndex = playerChoices[i] + 1;
-                                        if (tempIndex < 4)
+                                        int target = playerChoices[i] + 1;
+                                        if (target < 4)
                                         {
-                                            playerChoices[i] = tempIndex;
+                                            playerChoices[i] = target;
                                             // The sign matches the direction of the move, so draw
                                             // can slide in the neighbour from the correct side.
                                             playerTransitions[i] = 1;
@@ -461,10 +461,10 @@ namespace InsaneGame4.GameStates
                                 {
                                     if (playerChoices[i] > -1)
                                     {
-                                        int tempIndex = playerChoices[i] - 1;
-                                        if (tempIndex > -1)
+                                        int target = playerChoices[i] - 1;
+                                        if (target > -1)
                                         {
-                                            playerChoices[i] = tempIndex;
+                                            playerChoices[i] = target;
                                             playerTransitions[i] = -1;
                                             SoundManager.playSound("sound_menu_change");
                                         }
@@ -809,7 +809,7 @@ namespace InsaneGame4.GameStates
 
                 // Each panel fades in over 0.2 of the screen transition, staggered by 0.1 per
                 // controller. For example, controller 2 fades in between 0.7 and 0.9.
-                float tempTimer = (float)Util.makeTimerBetween0and1(transitionTimer.NormalisedTransitionTimer, .5 + (i * .1), .7 + (i * .1));
+                float boxTimer = (float)Util.makeTimerBetween0and1(transitionTimer.NormalisedTransitionTimer, .5 + (i * .1), .7 + (i * .1));
 
                 Color col = Color.White;
                 Vector2 controllerOffset = new Vector2(0, -25);
@@ -832,19 +832,19 @@ namespace InsaneGame4.GameStates
                         // would otherwise multiply the colour by a negative value.
                         if (confirmations[playerChoices[i]] == i && confirmationTimer[playerChoices[i]] >= 0)
                         {
-                            spriteBatch.Draw(controllerTextureSelected, mainBorderBox.Position + pos + controllerOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i]) * confirmationTimer[playerChoices[i]] * tempTimer, 0, Util.textureCentre(controllerTextureSelected), 1, SpriteEffects.None, 0);
+                            spriteBatch.Draw(controllerTextureSelected, mainBorderBox.Position + pos + controllerOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i]) * confirmationTimer[playerChoices[i]] * boxTimer, 0, Util.textureCentre(controllerTextureSelected), 1, SpriteEffects.None, 0);
                             if (confirmationTimer[playerChoices[i]] != 1)
                             {
                                 // The plain controller image grows from scale 1 to 2 as it fades
                                 // out over the confirmed image.
-                                spriteBatch.Draw(controllerTexture, mainBorderBox.Position + pos + controllerOffset, null, Color.White * (1 - confirmationTimer[playerChoices[i]]) * tempTimer, 0, Util.textureCentre(controllerTexture), confirmationTimer[playerChoices[i]] + 1, SpriteEffects.None, 0);
+                                spriteBatch.Draw(controllerTexture, mainBorderBox.Position + pos + controllerOffset, null, Color.White * (1 - confirmationTimer[playerChoices[i]]) * boxTimer, 0, Util.textureCentre(controllerTexture), confirmationTimer[playerChoices[i]] + 1, SpriteEffects.None, 0);
                             }
-                            spriteBatch.DrawString(font, "Ready!", mainBorderBox.Position + pos + controllerOffset + new Vector2(0, 80), Color.White * (float)Util.makeTimerBetween0and1(confirmationTimer[playerChoices[i]], 0d, .5) * tempTimer, 0, font.MeasureString("Ready!") * 0.5f, (float)Util.smoothTransition(Util.makeTimerBetween0and1(confirmationTimer[playerChoices[i]], 0d, .5)), SpriteEffects.None, 0);
+                            spriteBatch.DrawString(font, "Ready!", mainBorderBox.Position + pos + controllerOffset + new Vector2(0, 80), Color.White * (float)Util.makeTimerBetween0and1(confirmationTimer[playerChoices[i]], 0d, .5) * boxTimer, 0, font.MeasureString("Ready!") * 0.5f, (float)Util.smoothTransition(Util.makeTimerBetween0and1(confirmationTimer[playerChoices[i]], 0d, .5)), SpriteEffects.None, 0);
                         }
                     }
                 }
 
-                spriteBatch.Draw(controllerTexture, mainBorderBox.Position + pos + controllerOffset, null, col * tempTimer, 0, Util.textureCentre(controllerTexture), 1, SpriteEffects.None, 1);
+                spriteBatch.Draw(controllerTexture, mainBorderBox.Position + pos + controllerOffset, null, col * boxTimer, 0, Util.textureCentre(controllerTexture), 1, SpriteEffects.None, 1);
 
                 if (playerChoices[i] >= 0)
                 {
@@ -866,7 +866,7 @@ namespace InsaneGame4.GameStates
                         scale = 0.75f;
                     }
 
-                    spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i]) * alpha * tempTimer * (1f - Math.Abs(playerTransitions[i])), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
+                    spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i]) * alpha * boxTimer * (1f - Math.Abs(playerTransitions[i])), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
 
                     // A positive transition means the player moved right, so the previous colour
                     // slides out to the left. The index minus 1 is valid because a rightward move
@@ -885,7 +885,7 @@ namespace InsaneGame4.GameStates
                             scale = 0.75f;
                         }
 
-                        spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i] - 1) * alpha * tempTimer * Math.Abs(playerTransitions[i]), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i] - 1) * alpha * boxTimer * Math.Abs(playerTransitions[i]), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
                     }
                     else if (playerTransitions[i] < 0)
                     {
@@ -901,7 +901,7 @@ namespace InsaneGame4.GameStates
                             scale = 0.75f;
                         }
 
-                        spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i] + 1) * alpha * tempTimer * Math.Abs(playerTransitions[i]), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(textureToUse, mainBorderBox.Position + pos + shipOffset, null, Globals.get().ShipInfo.getShipColour(playerChoices[i] + 1) * alpha * boxTimer * Math.Abs(playerTransitions[i]), 0, Util.textureCentre(textureToUse), scale, SpriteEffects.None, 0);
                     }
 
                     // The arrows are hidden once confirmed, and at each end of the range. They
@@ -955,7 +955,7 @@ namespace InsaneGame4.GameStates
         /// </summary>
         private EnoughPlayers enoughPlayers()
         {
-            int numRequired = 1;
+            int numHumansRequired = 1;
 
             int totalHumans = 0;
             int totalConfirmations = 0;
@@ -993,7 +993,7 @@ namespace InsaneGame4.GameStates
                 }
             }
 
-            if (totalHumans >= numRequired)
+            if (totalHumans >= numHumansRequired)
             {
                 if (totalConfirmations >= numPlayersRequired)
                 {
@@ -1008,7 +1008,7 @@ namespace InsaneGame4.GameStates
                     {
                         if (allowAI)
                         {
-                            if (totalHumans >= numRequired)
+                            if (totalHumans >= numHumansRequired)
                             {
                                 return EnoughPlayers.OneAINeeded;
                             }
@@ -1018,7 +1018,7 @@ namespace InsaneGame4.GameStates
                     {
                         if (allowAI)
                         {
-                            if (totalHumans >= numRequired)
+                            if (totalHumans >= numHumansRequired)
                             {
                                 return EnoughPlayers.TwoAINeeded;
                             }

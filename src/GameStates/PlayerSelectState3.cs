@@ -88,16 +88,16 @@ namespace InsaneGame4.GameStates
             pressAToJoin = new FlashingMenuTextBox[4];
             for (int i = 0; i < 4; i += 1)
             {
-                Vector2 vec = Vector2.Zero;
+                Vector2 offset = Vector2.Zero;
                 switch (i)
                 {
-                    case 0: vec = new Vector2(-100, -115); break;
-                    case 1: vec = new Vector2(100, -115); break;
-                    case 2: vec = new Vector2(-100, 45); break;
-                    case 3: vec = new Vector2(100, 45); break;
+                    case 0: offset = new Vector2(-100, -115); break;
+                    case 1: offset = new Vector2(100, -115); break;
+                    case 2: offset = new Vector2(-100, 45); break;
+                    case 3: offset = new Vector2(100, 45); break;
                 }
 
-                pressAToJoin[i] = new FlashingMenuTextBox(mainBorderBox.Position + vec, "#pic:A_button# Join!", Vector2.Zero, Color.White, "font", 0);
+                pressAToJoin[i] = new FlashingMenuTextBox(mainBorderBox.Position + offset, "#pic:A_button# Join!", Vector2.Zero, Color.White, "font", 0);
                 pressAToJoin[i].disable();
             }
 

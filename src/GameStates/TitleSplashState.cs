@@ -80,11 +80,11 @@ namespace InsaneGame4.GameStates
 
         public override void draw(SpriteBatch spriteBatch)
         {
-            SpriteFont f = MediaStore.getFont("bigfont");
+            SpriteFont bigFont = MediaStore.getFont("bigfont");
             
             // Uses the same spin and pulse as the main menu title but with 1.0 added to the scale,
             // so the menu can shrink that extra size down to 0 as it takes over.
-            spriteBatch.DrawString(f, "INSANE GAME", new Vector2(640*2.0f*0.5f, 260*2.0f*0.5f), Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi) * MathHelper.PiOver4 * 0.8f, f.MeasureString("INSANE GAME") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f + 1.0f, SpriteEffects.None, 0);
+            spriteBatch.DrawString(bigFont, "INSANE GAME", new Vector2(640*2.0f*0.5f, 260*2.0f*0.5f), Util.getRandomColour(), (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi) * MathHelper.PiOver4 * 0.8f, bigFont.MeasureString("INSANE GAME") * 0.5f, 1 + (float)Math.Sin(Globals.get().TotalGameTimer * MathHelper.TwoPi * 0.3f) * 0.4f + 1.0f, SpriteEffects.None, 0);
                
             continuePlaying.draw(spriteBatch);
             

@@ -135,11 +135,11 @@ namespace InsaneGame4.Tests
                     game.press(Buttons.A);
                     OptionsState options = game.waitFor<OptionsState>();
                     int limit = game.call(() => Globals.get().GeneralGameSettings.getKillLimit());
-                    string before = shownValue(game, options, "mainMenu", 0);
+                    string before = shownValue(game, options, "menu", 0);
                     // The cursor starts on GO!, the last row; down wraps to First to score.
                     game.press(Buttons.DPadDown);
                     game.press(Buttons.DPadRight);
-                    Assert.NotEqual(before, shownValue(game, options, "mainMenu", 0));
+                    Assert.NotEqual(before, shownValue(game, options, "menu", 0));
                     Assert.NotEqual(limit, game.call(() => Globals.get().GeneralGameSettings.getKillLimit()));
 
                     game.press(Buttons.Start);
