@@ -288,7 +288,7 @@ namespace InsaneGame4.AI
                 Vector2 vectorToTarget = currentTarget.Position - thisShip.Position;
 
                 //Get the distance to the target SQUARED
-                float distanceToTarget = vectorToTarget.LengthSquared();
+                float distanceSquaredToTarget = vectorToTarget.LengthSquared();
 
                 /***Set the left stick***/
                 //Count toward definining a distance for the AI to circle
@@ -304,7 +304,7 @@ namespace InsaneGame4.AI
                 }
 
                 //If there is no powerup to worry about and the target is far away, move toward it quickly.
-                if (distanceToTarget > distanceSquaredToCircle || thisShip.CurrentPowerup == PowerupType.None)
+                if (distanceSquaredToTarget > distanceSquaredToCircle || thisShip.CurrentPowerup == PowerupType.None)
                 {
                     leftStick = vectorToTarget;
                     leftStick.Normalize();
@@ -435,11 +435,11 @@ namespace InsaneGame4.AI
                         laserAimOffset += laserAimOffsetDirection * distanceToShip * (float)seconds;
 
                         //Make sure the laser is always following its target
-                        Vector2 thisDistance = laserAimTarget - laserAimOffset;
+                        Vector2 toLaserAimTarget = laserAimTarget - laserAimOffset;
                         // Once the laser point is within 10 units of its goal (squared distance
                         // 100), a new noisy goal is picked so the beam keeps wandering over the
                         // target.
-                        if (thisDistance.LengthSquared() < 100)
+                        if (toLaserAimTarget.LengthSquared() < 100)
                         {
                             laserAimTarget = randomNoise;
                         }
@@ -674,15 +674,15 @@ namespace InsaneGame4.AI
                     Vector2 direction = thisShip.Position - currentBullet.Position;
                     if (direction.LengthSquared() < bulletDodgeMaxRangeSquared)
                     {
-                        Vector2 currentVelocity = direction * (bulletDodgeForce / direction.LengthSquared());
+                        Vector2 bulletDodge = direction * (bulletDodgeForce / direction.LengthSquared());
                         if (difficulty == AIDifficulty.Hard || difficulty == AIDifficulty.Insane)
                         {
                             // On Hard and Insane the dodge is scaled by how fast the bullet closes
                             // in, and becomes zero for bullets moving away; this is why those
                             // difficulties use much larger dodge forces.
-                            currentVelocity *= Math.Max(0, Vector2.Dot(currentBullet.Velocity - thisShip.Velocity, thisShip.Position - currentBullet.Position));
+                            bulletDodge *= Math.Max(0, Vector2.Dot(currentBullet.Velocity - thisShip.Velocity, thisShip.Position - currentBullet.Position));
                         }
-                        leftStick += currentVelocity;
+                        leftStick += bulletDodge;
                     }
                 }
             }

@@ -93,20 +93,19 @@ namespace InsaneGame4.ContentManagement
         }
 
         /// <summary>
-        /// Cycles three slots: the buffer under oldest moves to current, newest's to oldest's
-        /// slot... wait, order: oldest takes current's buffer, current takes newest's, newest takes
+        /// Cycles three slots: oldest takes current's buffer, current takes newest's, newest takes
         /// the old oldest's. All three must exist or the indexer throws before anything changes.
         /// </summary>
         public static void rotateRenderTargets(string oldest, string current, string newest)
         {
             // All three reads happen before any write, so a name passed twice still ends up
             // holding one of the original buffers rather than a half-rotated mix.
-            RenderTarget2D oldestTest = renderTargets[oldest];
-            RenderTarget2D tmp = renderTargets[current];
-            RenderTarget2D newestTmp = renderTargets[newest];
-            renderTargets[oldest] = tmp;
-            renderTargets[current] = newestTmp;
-            renderTargets[newest] = oldestTest;
+            RenderTarget2D oldestRT = renderTargets[oldest];
+            RenderTarget2D currentRT = renderTargets[current];
+            RenderTarget2D newestRT = renderTargets[newest];
+            renderTargets[oldest] = currentRT;
+            renderTargets[current] = newestRT;
+            renderTargets[newest] = oldestRT;
         }        
 
         /// <summary>

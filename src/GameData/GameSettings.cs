@@ -1026,9 +1026,9 @@ namespace InsaneGame4.GameData
         {
             try
             {
-                byte version = reader.ReadByte();
+                byte fileVersion = reader.ReadByte();
 
-                if (version != GameSettings.version)
+                if (fileVersion != version)
                 {
                     Console.WriteLine("Failed to load - Incorrect version");
                     initialise();

@@ -105,11 +105,11 @@ namespace InsaneGame4.GameData
             float bottomY = Globals.get().WorldInfo.LevelBoundary.Bottom - offset;
             
             // Corners go clockwise from top-left: top-left, top-right, bottom-right, bottom-left.
-            Vector2[] topCorner = new Vector2[4];
-            topCorner[0] = new Vector2(leftX, topY);
-            topCorner[1] = new Vector2(rightX, topY);
-            topCorner[2] = new Vector2(rightX, bottomY);
-            topCorner[3] = new Vector2(leftX, bottomY);
+            Vector2[] corners = new Vector2[4];
+            corners[0] = new Vector2(leftX, topY);
+            corners[1] = new Vector2(rightX, topY);
+            corners[2] = new Vector2(rightX, bottomY);
+            corners[3] = new Vector2(leftX, bottomY);
 
             switch (Globals.get().CurrentGameInfo.PlayerData.Count)
             {
@@ -118,9 +118,9 @@ namespace InsaneGame4.GameData
                     switch (playerId)
                     {
                         case 0:
-                            return topCorner[0];
+                            return corners[0];
                         case 1:
-                            return topCorner[2];
+                            return corners[2];
                     }
                     break;
                 // With three players the bottom-right corner is left empty.
@@ -128,30 +128,30 @@ namespace InsaneGame4.GameData
                     switch (playerId)
                     {
                         case 0:
-                            return topCorner[0];
+                            return corners[0];
                         case 1:
-                            return topCorner[1];
+                            return corners[1];
                         case 2:
-                            return topCorner[3];
+                            return corners[3];
                     }
                     break;
                 case 4:
                     switch (playerId)
                     {
                         case 0:
-                            return topCorner[0];
+                            return corners[0];
                         case 1:
-                            return topCorner[1];
+                            return corners[1];
                         case 2:
-                            return topCorner[3];
+                            return corners[3];
                         case 3:
-                            return topCorner[2];
+                            return corners[2];
                     }
                     break;
             }
             
             // Player counts other than 2 to 4 and unlisted ids all start top-left.
-            return topCorner[0];
+            return corners[0];
         }
 
     }

@@ -49,9 +49,9 @@ namespace InsaneGame4.Input
         }
 
         // set PlayerIndex
-        public void setPlayerIndex(PlayerIndex index)
+        public void setPlayerIndex(PlayerIndex playerIndex)
         {
-            pIndex = index;
+            pIndex = playerIndex;
 
             // Creates fresh Button objects seeded with the pad's current state, so a button held
             // at assignment starts out as already pressed.

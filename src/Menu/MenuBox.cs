@@ -103,11 +103,11 @@ namespace InsaneGame4.Menu
             // Border size spans both paddings, title, gap and value columns; height is one row per
             // option after the first plus a gap above and below. Example: three options, title
             // 200, value 100 give 15+200+30+100+15 = 360 by 30+2*50+30 = 160.
-            Vector2 v = new Vector2(leftPadding + titleWidth + valueSpace + valueWidth + leftPadding, verticalYGap + ((menuOptions.Count - 1) * rowHeight) + verticalYGap);
+            Vector2 borderSize = new Vector2(leftPadding + titleWidth + valueSpace + valueWidth + leftPadding, verticalYGap + ((menuOptions.Count - 1) * rowHeight) + verticalYGap);
 
             // The border is placed by its centre, so half the size is added to the top-left
             // corner.
-            border = new MenuBorder(topLeft + v * 0.5f, v, 0);
+            border = new MenuBorder(topLeft + borderSize * 0.5f, borderSize, 0);
         }
 
         public void destroy()

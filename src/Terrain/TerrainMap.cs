@@ -488,7 +488,7 @@ namespace InsaneGame4.Terrain
         }
 
         // collision detection: (Tres Fast FTW!)
-        public Vector2? getCachedCollision(Vector2 vector2)
+        public Vector2? getCachedCollision(Vector2 position)
         {
             if (isEmpty)
             {
@@ -496,8 +496,8 @@ namespace InsaneGame4.Terrain
             }
 
             // Adding 0.5 before truncation rounds to the nearest pixel for positive coordinates.
-            int x = (int)(vector2.X + 0.5f);
-            int y = (int)(vector2.Y + 0.5f);
+            int x = (int)(position.X + 0.5f);
+            int y = (int)(position.Y + 0.5f);
             int i = y * width + x;
 
             // An x outside the row is rejected rather than wrapping onto the next row.

@@ -105,10 +105,10 @@ namespace InsaneGame4.Terrain
 
             // The intermediate targets are unbound from the shaders so they can be rendered to
             // again on the next generation.
-            Texture2D temp = MediaStore.getTexture2D("blank_1x1");
-            smoothingShader.Parameters["NoiseTexture"].SetValue(temp);
-            summingShader.Parameters["NoiseTexture"].SetValue(temp);
-            colorShader.Parameters["NoiseTexture"].SetValue(temp);
+            Texture2D blankTexture = MediaStore.getTexture2D("blank_1x1");
+            smoothingShader.Parameters["NoiseTexture"].SetValue(blankTexture);
+            summingShader.Parameters["NoiseTexture"].SetValue(blankTexture);
+            colorShader.Parameters["NoiseTexture"].SetValue(blankTexture);
 
             //backgroundRT now contains our final background noise texture.
         }

@@ -119,7 +119,7 @@ namespace InsaneGame4.Tutorial
             }
             else
             {
-                List<TutorialObject> temp = new List<TutorialObject>();
+                List<TutorialObject> unshownTutorials = new List<TutorialObject>();
                 for (int i = 0; i < tutorials.Count; i++)
                 {
                     if (!tutorials[i].HasBeenShown)
@@ -129,16 +129,16 @@ namespace InsaneGame4.Tutorial
                         // rockets.
                         if (tutorials[i].Type == TutorialType.RocketMatch && !hasBeenShown(TutorialType.Rockets))
                             continue;
-                        temp.Add(tutorials[i]);
+                        unshownTutorials.Add(tutorials[i]);
                     }
                 }
 
-                if (temp.Count > 0)
+                if (unshownTutorials.Count > 0)
                 {
                     // Picks a position in the filtered list, then stores that entry's Index, not
                     // the position, so it still refers to the full list.
-                    int test = Util.getRandomInt(temp.Count);
-                    currentTutorial = temp[test].Index;
+                    int pick = Util.getRandomInt(unshownTutorials.Count);
+                    currentTutorial = unshownTutorials[pick].Index;
                 }
                 else
                 {
@@ -182,7 +182,7 @@ namespace InsaneGame4.Tutorial
         public void modifyGameSettings()
         {
             GameSettings settings = Globals.get().CurrentGameInfo.CurrentGameSettings;
-            TutorialObject currentTutorial = getCurrentTutorial();
+            TutorialObject tutorial = getCurrentTutorial();
 
             settings.HasTerrain = false;
             settings.HasInsaneMode = false;
@@ -221,19 +221,19 @@ namespace InsaneGame4.Tutorial
             settings.setCustomGameModeEnabled(0, MutatorType.VampireMode, false);
 
             // Returning here leaves the baseline in place, with no terrain and nothing enabled.
-            if (currentTutorial == null)
+            if (tutorial == null)
                 return;
 
             // Once the Terrain tutorial has been shown, every later tutorial round keeps terrain.
             // That includes Drill and Bouncy, which need terrain to dig.
-            if (hasBeenShown(TutorialType.Terrain) || currentTutorial.Type == TutorialType.Terrain)
+            if (hasBeenShown(TutorialType.Terrain) || tutorial.Type == TutorialType.Terrain)
                 settings.HasTerrain = true;
 
-            if (currentTutorial.Type == TutorialType.InsaneMode)
+            if (tutorial.Type == TutorialType.InsaneMode)
                 settings.HasInsaneMode = true;
 
             //Powerups
-            switch (currentTutorial.Type)
+            switch (tutorial.Type)
             {
                 case TutorialType.Ramming:
                     settings.setCustomPowerupEnabled(0, PowerupType.TouchKill, true);

@@ -101,14 +101,14 @@ namespace InsaneGame4.WorldObjects
 					{
 						// Squared distance is compared with radiusSqrd so no square root is
 						// needed.
-						float distance = Vector2.DistanceSquared(ship.Position, this.pos);
-						if (distance < radiusSqrd)
+						float distanceSqrd = Vector2.DistanceSquared(ship.Position, this.pos);
+						if (distanceSqrd < radiusSqrd)
 						{
 							if (capturing == HillCaptureType.NotBeingCaptured)
 							{
 								capturing = HillCaptureType.BeingCaptured;
 								capturingPlayer = ship.ShipIndex;
-								closestSoFar = distance;
+								closestSoFar = distanceSqrd;
 							}
 							else if (capturing == HillCaptureType.BeingCaptured)
 							{
@@ -122,10 +122,10 @@ namespace InsaneGame4.WorldObjects
 								else
 								{
 									//otherwise the player closest gets to capture the hill
-									if (distance < closestSoFar)
+									if (distanceSqrd < closestSoFar)
 									{
 										capturingPlayer = ship.ShipIndex;
-										closestSoFar = distance;
+										closestSoFar = distanceSqrd;
 									}
 								}
 							}

@@ -38,8 +38,8 @@ namespace InsaneGame4.WorldObjects
             friction = 4.0f;
             createsSound = true;
             this.targetBody = targetBody;
-            Vector2 targetPosition = targetBody.Position - pos;
-            ang = (float)Math.Atan2(targetPosition.Y, targetPosition.X);
+            Vector2 toTarget = targetBody.Position - pos;
+            ang = (float)Math.Atan2(toTarget.Y, toTarget.X);
             thrusterForce = 1200.0f;
             thrustParticles = new ParticleTimer(0.02, 0.05);
             TextureName = "missile";
@@ -56,8 +56,8 @@ namespace InsaneGame4.WorldObjects
             {
                 if (targetBody.IsAlive)
                 {
-                    Vector2 targetPosition = targetBody.Position - pos;
-                    double targetAngle = Math.Atan2(targetPosition.Y, targetPosition.X);
+                    Vector2 toTarget = targetBody.Position - pos;
+                    double targetAngle = Math.Atan2(toTarget.Y, toTarget.X);
                     // diff lies in (-2pi, 2pi). When its magnitude is over pi, turning the other
                     // way is the shorter path. For example, ang 3.0 and target -3.0 give diff
                     // -6.0, so the missile turns positive across the wrap.

@@ -342,11 +342,11 @@ namespace InsaneGame4.WorldObjects
                     float restitution = 0.8f;
 
                     //calculate the angle at whihc they are colliding
-                    Vector2 temp = otherObject.Position - this.pos;
-                    float dist = temp.Length();
-                    // If both ships share a position, temp has zero length and the normalized
+                    Vector2 toOther = otherObject.Position - this.pos;
+                    float dist = toOther.Length();
+                    // If both ships share a position, toOther has zero length and the normalized
                     // vector is not a number, which then spreads into both velocities.
-                    Vector2 impactNormal = Vector2.Normalize(temp);
+                    Vector2 impactNormal = Vector2.Normalize(toOther);
 
 
                     float collisionAngle = (float)Math.Atan2(impactNormal.Y, impactNormal.X);
@@ -414,11 +414,11 @@ namespace InsaneGame4.WorldObjects
                 powerup.IsAlive = false;
 
                 SoundManager.playSound("powerup", powerup.Position);
-                float textScale = 2;
+                float textLife = 2;
 
 
                 this.world.createParticles(50, powerup.Position, Vector2.Zero, 1000, powerup.Colour, 0.25);
-                this.world.createTextParticle(powerup.Position, new Vector2(0, -100), powerup.Colour, textScale, powerup.Name);
+                this.world.createTextParticle(powerup.Position, new Vector2(0, -100), powerup.Colour, textLife, powerup.Name);
             }
         }
 
@@ -815,7 +815,7 @@ namespace InsaneGame4.WorldObjects
                 {
                     double progress = Util.makeTimerBetween0and1(timer - explosionTimer, 0, 1);
 
-                    float col = (float)Util.makeTimerBetween0and1(progress, 1,0.5) * 0.4f;
+                    float alpha = (float)Util.makeTimerBetween0and1(progress, 1,0.5) * 0.4f;
 
                     Texture2D t = MediaStore.getTexture2D("playerexplode");
                     Vector2 origin = Util.textureCentre(t);
@@ -823,7 +823,7 @@ namespace InsaneGame4.WorldObjects
                    
 
                     spriteBatch.Draw(t, pos, null,
-                            this.colour * col, 0, origin, 
+                            this.colour * alpha, 0, origin, 
                             scale, SpriteEffects.None, 0);
                 }
             }
@@ -868,7 +868,7 @@ namespace InsaneGame4.WorldObjects
                 {
                     double progress = Util.makeTimerBetween0and1(timer - explosionTimer, 0, 1);
 
-                    float col = (float)Util.makeTimerBetween0and1(progress, 1, 0.5) * 0.01f;
+                    float alpha = (float)Util.makeTimerBetween0and1(progress, 1, 0.5) * 0.01f;
 
                     Texture2D t = MediaStore.getTexture2D("playerexplode");
                     Vector2 origin = Util.textureCentre(t);
@@ -876,7 +876,7 @@ namespace InsaneGame4.WorldObjects
 
 
                     spriteBatch.Draw(t, pos, null,
-                            Color.White * col, 0, origin,
+                            Color.White * alpha, 0, origin,
                             scale, SpriteEffects.None, 0);
                 }
             }

@@ -25,20 +25,20 @@ namespace InsaneGame4.WorldObjects
         public override void draw(SpriteBatch spriteBatch)
         {
             // The fade factor is one minus a timer taken between 0.8 of maxLife and maxLife.
-            float oscalliateback = 1-(float)Util.makeTimerBetween0and1(life, maxLife * 0.8, maxLife);
+            float fade = 1-(float)Util.makeTimerBetween0and1(life, maxLife * 0.8, maxLife);
 
             // The black copy is offset by 2 pixels to act as a drop shadow behind the coloured
             // text.
-            spriteBatch.DrawString(font, text, pos + new Vector2(2, 2), Color.Black * (this.colour.A / 255f) * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
-            spriteBatch.DrawString(font, text, pos, colour * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
+            spriteBatch.DrawString(font, text, pos + new Vector2(2, 2), Color.Black * (this.colour.A / 255f) * fade, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
+            spriteBatch.DrawString(font, text, pos, colour * fade, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
         }
 
         public override void drawSimulation(SpriteBatch spriteBatch)
         {
-            float oscalliateback = 1 - (float)Util.makeTimerBetween0and1(life, maxLife * 0.8, maxLife);
+            float fade = 1 - (float)Util.makeTimerBetween0and1(life, maxLife * 0.8, maxLife);
 
             // The simulation pass draws the text at only 1% of its colour strength.
-            spriteBatch.DrawString(font, text, this.pos, colour * 0.01f * oscalliateback, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
+            spriteBatch.DrawString(font, text, this.pos, colour * 0.01f * fade, 0.0f, textCentrepoint, 1.0f, SpriteEffects.None, 1f);
         }
 
         public override float Mass
