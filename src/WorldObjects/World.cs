@@ -1011,7 +1011,7 @@ namespace InsaneGame4.WorldObjects
         /// Only lowers TimeMultiplier and never raises it, so with several sources in range the
         /// strongest slow-down wins. Nothing here restores the multiplier.
         /// </summary>
-        public void exertTimeSlowDown(Vector2 Position, double slowdown, Body timeslowSource)
+        public void exertTimeSlowDown(Vector2 position, double slowdown, Body timeslowSource)
         {
             foreach (List<Body> bodies in new List<Body>[] { ships, bullets, particles, powerups })
             {
@@ -1021,9 +1021,9 @@ namespace InsaneGame4.WorldObjects
 
                     // Only bodies within 96 pixels are affected. The strength is scaled by the
                     // squared distance between 96² and 80².
-                    if (Vector2.DistanceSquared(Position, body.Position) < (96 * 96))
+                    if (Vector2.DistanceSquared(position, body.Position) < (96 * 96))
                     {
-                        float slowDownStrength = 1.0f - (float)(slowdown * Util.makeTimerBetween0and1(Vector2.DistanceSquared(Position, body.Position), 96 * 96, 80 * 80));
+                        float slowDownStrength = 1.0f - (float)(slowdown * Util.makeTimerBetween0and1(Vector2.DistanceSquared(position, body.Position), 96 * 96, 80 * 80));
                         // With strength between 0 and 1, other bodies keep at least 0.2 of normal
                         // speed. The source of the slow-down keeps at least 0.6.
                         float slowDownLimit = slowDownStrength * 0.8f + 0.2f;
