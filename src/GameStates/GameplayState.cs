@@ -567,8 +567,8 @@ namespace InsaneGame4.GameStates
 					aboutToWin[i].draw(spriteBatch);
 
 			// The countdown text shows 3, 2, 1 as RoundTimer passes 0..1, 1..2 and 2..3. "GO!"
-			// shows from 3 to 4, when countdownNumber is 0. "Get Ready..." replaces the number only while
-			// RoundTimer is exactly 0.
+			// shows from 3 to 4, when countdownNumber is 0. "Get Ready..." replaces the number only
+			// while RoundTimer is exactly 0.
 			if (Globals.get().CurrentRoundInfo.RoundTimer <= 4 && shownTutorial == 2)
 			{
 				int countdownNumber = 3 - (int)Globals.get().CurrentRoundInfo.RoundTimer;
